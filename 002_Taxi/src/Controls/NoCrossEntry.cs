@@ -1,0 +1,14 @@
+using Xamarin.Forms;
+
+namespace Taxi.Controls
+{
+    /// <summary>
+    /// Adds nothing to Entry; RegisterPageRoundedEntry uses it as its inner text field.
+    /// </summary>
+    public class NoCrossEntry : Entry
+    {
+        public NoCrossEntry()
+        {
+        }
+    }
+}

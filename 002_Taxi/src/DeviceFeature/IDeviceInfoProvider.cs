@@ -1,0 +1,10 @@
+namespace Taxi.DeviceFeature
+{
+    /// <summary>
+    /// Supplies the device model name as a free-form string.
+    /// </summary>
+    public interface IDeviceInfoProvider
+    {
+        string GetModelName();
+    }
+}

@@ -1,0 +1,15 @@
+namespace Taxi.Effects
+{
+    using Xamarin.Forms;
+
+    /// <summary>
+    /// Marker effect; the platform effect registered under this name does the work.
+    /// </summary>
+    public class NoSelectionListViewCellEffect : RoutingEffect
+    {
+        public NoSelectionListViewCellEffect() : base("NorvoDex.NoSelectionListViewCellEffect")
+        {
+            
+        }
+    }
+}

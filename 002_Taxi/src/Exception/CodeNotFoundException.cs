@@ -1,0 +1,14 @@
+using System;
+
+namespace Taxi.Exception
+{
+    /// <summary>
+    /// Carries no message; the type alone identifies the failure.
+    /// </summary>
+    public class CodeNotFoundException : System.Exception
+    {
+        public CodeNotFoundException()
+        {
+        }
+    }
+}

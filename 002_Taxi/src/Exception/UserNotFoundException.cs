@@ -1,0 +1,14 @@
+using System;
+
+namespace Taxi.Exception
+{
+    /// <summary>
+    /// No access modifier, so it is internal and usable only within this assembly.
+    /// </summary>
+    class UserNotFoundException : System.Exception
+    {
+        public UserNotFoundException()
+        {
+        }
+    }
+}

@@ -1,0 +1,13 @@
+namespace Taxi.Messaging.messages
+{
+    /// <summary>
+    /// Has no payload; receivers react to the message type alone.
+    /// </summary>
+    public class LoggedOutMessage : IMessage
+    {
+        public LoggedOutMessage()
+        {
+            // no message
+        }
+    }
+}
