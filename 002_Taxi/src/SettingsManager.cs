@@ -195,7 +195,7 @@ namespace Taxi
         public SettingsManager(UserDataManager userDataManager = null)
         {
             AutoDetectCity = true;
-            this._userDataManager = userDataManager ?? Singletone<UserDataManager>.Instance;
+            this._userDataManager = userDataManager ?? Core.Singletone<UserDataManager>.Instance;
         }
 
         /// <summary>
@@ -515,7 +515,7 @@ namespace Taxi
         {
             get
             {
-                if(Language == Language.NotSet)
+                if(Language == Language.Unknown)
                 {
                     // With no language chosen the locale defaults to "ru-RU".
                     return "ru-RU";

@@ -9,16 +9,12 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Taxi.Helpers;
 using Taxi.Model;
-using Language = Taxi.Model.Language;
 using Plugin.Connectivity.Abstractions;
 using Plugin.Connectivity;
 using AnimationNavigationPage = FormsControls.Base.AnimationNavigationPage;
 using System.Net.Http;
 using FFImageLoading.Forms;
-using FFImageLoading.Config;
 using FFImageLoading;
-using Taxi.Interfaces;
-using Xamarin.Essentials;
 using Microsoft.AppCenter;
 using Microsoft.AppCenter.Analytics;
 using Microsoft.AppCenter.Crashes;
@@ -126,10 +122,10 @@ namespace Taxi
         {
             Language defLanguage = Language.Russian;
 
-            if (SettingsManager.Instance.Language == Language.Undefined)
+            if (SettingsManager.Instance.Language == Language.Unknown)
             {
                 Language locLanguage = L10n.DeviceLocale().FromLocale();  
-                SettingsManager.Instance.Language = locLanguage == Language.Undefined ? defLanguage : locLanguage;
+                SettingsManager.Instance.Language = locLanguage == Language.Unknown ? defLanguage : locLanguage;
             }
 
             L10n.SetLocale(SettingsManager.Instance.Locale);

@@ -1,6 +1,7 @@
 namespace Taxi.Annotations
 {
     using System;
+    using JetBrains.Annotations;
 
     #region ItemNotNull/ItemCanBeNull attributes
 

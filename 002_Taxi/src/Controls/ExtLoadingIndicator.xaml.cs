@@ -5,7 +5,6 @@ using Xamarin.Forms.Xaml;
 
 namespace Taxi.Controls
 {
-    [XamlFilePath("Controls/ExtLoadingIndicator.xaml")]
     public partial class ExtLoadingIndicator : AbsoluteLayout
     {
         #region Static Fields

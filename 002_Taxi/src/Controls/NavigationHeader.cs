@@ -2,7 +2,6 @@ using System;
 using System.Runtime.CompilerServices;
 using System.Windows.Input;
 using Taxi.Annotations;
-using Taxi.Resources;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
@@ -157,12 +156,12 @@ namespace Taxi.Controls
         }
 
         /// <summary>
-        /// Any style other than NoBack shows the back button and any style other than Back shows
+        /// Any style other than Close shows the back button and any style other than Back shows
         /// the close button, so a third value shows both.
         /// </summary>
         private void UpdateBackButtonStyle(BackButtonStyle value)
         {
-            BackButton.IsVisible = value != BackButtonStyle.NoBack;
+            BackButton.IsVisible = value != BackButtonStyle.Close;
             CloseButton.IsVisible = value != BackButtonStyle.Back;
         }
 

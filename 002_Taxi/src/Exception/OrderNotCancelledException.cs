@@ -1,6 +1,6 @@
 using System;
 
-namespace Taxi.Exception
+namespace Taxi.Exceptions
 {
     /// <summary>
     /// Carries no message; the type alone identifies the failure.

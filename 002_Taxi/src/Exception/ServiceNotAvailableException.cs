@@ -1,6 +1,6 @@
 using System;
 
-namespace Taxi.Exception
+namespace Taxi.Exceptions
 {
     public class ServiceNotAvailableException : System.Exception
     {

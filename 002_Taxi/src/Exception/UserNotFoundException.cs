@@ -1,6 +1,6 @@
 using System;
 
-namespace Taxi.Exception
+namespace Taxi.Exceptions
 {
     /// <summary>
     /// No access modifier, so it is internal and usable only within this assembly.

@@ -3,7 +3,7 @@ using System.Globalization;
 using System.Linq;
 using System.Reflection;
 using System.Resources;
-using Taxi.Annotations;
+using JetBrains.Annotations;
 using Taxi.Globalization;
 using Taxi.Helpers;
 using Taxi.Resx;

@@ -8,7 +8,7 @@ namespace Taxi.Extension
         /// <summary>
         /// Language.Unknown and any unlisted value return null.
         /// </summary>
-        public static string Locale(Language lang)
+        public static string Locale(this Language lang)
         {
             switch (lang)
             {
@@ -35,9 +35,9 @@ namespace Taxi.Extension
         /// <summary>
         /// Unparsable names become Language.Unknown, and so this returns null.
         /// </summary>
-        public static string Locale(string langString) => Locale(FromString(langString));
+        public static string Locale(this string langString) => Locale(FromString(langString));
 
-        public static Language FromLocale(string locale)
+        public static Language FromLocale(this string locale)
         {
             // Matches case-sensitively on the part before the first '-'. Only en, ru, uk and fr
             // are recognised; every other code, az included, gives Unknown.
@@ -60,7 +60,7 @@ namespace Taxi.Extension
             }
         }
 
-        public static Language FromString(string langString)
+        public static Language FromString(this string langString)
         {
             // Case-insensitive. Numeric strings also parse here, even to values outside the
             // defined members.

@@ -14,10 +14,10 @@ namespace Taxi.Helpers
         /// G17 with the invariant culture round-trips every double and always uses '.' as the
         /// separator.
         /// </summary>
-        public static string DoubleToString(double @double) =>
+        public static string DoubleToString(this double @double) =>
             @double.ToString("G17", CultureInfo.InvariantCulture);
 
-        public static double StringToDouble(string stringDouble)
+        public static double StringToDouble(this string stringDouble)
         {
             try
             {
@@ -34,7 +34,7 @@ namespace Taxi.Helpers
         /// Uses a relative tolerance of 1e-15 of the larger magnitude. When one side is 0, only an
         /// exact 0 matches.
         /// </summary>
-        public static bool AboutEqual(double x, double y)
+        public static bool AboutEqual(this double x, double y)
         {
             double epsilon = Math.Max(Math.Abs(x), Math.Abs(y)) * 1E-15;
             return Math.Abs(x - y) <= epsilon;

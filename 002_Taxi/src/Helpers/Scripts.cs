@@ -7,7 +7,7 @@ namespace Taxi.Helpers
         /// <summary>
         /// Invariant G17 keeps '.' decimals, so the script parses under any device culture.
         /// </summary>
-        public static string MoveMapJavaScript(Position position)
+        public static string MoveMapJavaScript(this Position position)
             => @"movemap(" + CultureHelper.DoubleToString(position.Latitude) + "," + CultureHelper.DoubleToString(position.Longitude) + ")";
 
         private static string MoveMapJavaScript(string latitude, string longitude) =>

@@ -8,9 +8,9 @@ using System.Net.Http.Headers;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
-using Taxi.Core;
+using Core;
 using Taxi.DeviceFeature;
-using Taxi.Exception;
+using Taxi.Exceptions;
 using Taxi.Model;
 using Taxi.Model.ServerModel;
 using Taxi.Utilities;
@@ -327,7 +327,7 @@ namespace Taxi.Networking
             }
         }
 
-        public async Task<CancelOrderResponse> CancelOrderAsync(string domain, string orderNumber, string cookie, string action, string money)
+        public async Task<CancelOrderResponse> CancelOrderAsync(string domain, string orderNumber, string cookie, string action, string money = null)
         {
             Uri uri = TaxiQueryBuilder.GetCancelOrderUri(domain, orderNumber, cookie, action, money);
             var answer = await GetStringAsync(uri);

@@ -6,7 +6,7 @@ using System.Net;
 using System.Threading.Tasks;
 using Taxi.DataAccess;
 using Taxi.DeviceFeature;
-using Taxi.Exception;
+using Taxi.Exceptions;
 using Taxi.Helpers;
 using Taxi.Model;
 using Taxi.Model.ServerModel;
@@ -206,7 +206,7 @@ namespace Taxi.Networking
                 var userModel = await Core.Singletone<ApiClient>.Instance.GetUserStatusJson3(Core.Singletone<TaxiSession>.Instance.CurrentCity.Domain, cookie, platform, lang, token);
                 // Availability is refreshed on every call, but the initial corporate-trip choice
                 // is taken from the server only once. After that the user's own toggle is kept.
-                _dataManager.IsCorporateTripAwailable = userModel.CorpClientStatus != CorpClientStatus.Hidden;
+                _dataManager.IsCorporateTripAwailable = userModel.CorpClientStatus != CorpClientStatus.No;
                 if (!_dataManager.IsCorporateTripAlreadyInitialized)
                 {
                     _dataManager.CorporateTrip = userModel.CorpClientStatus == CorpClientStatus.Checked;

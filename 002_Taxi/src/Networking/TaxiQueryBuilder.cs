@@ -717,9 +717,9 @@ namespace Taxi.Networking
 			return $"https://{domain}/taxiorder/{orderid}/webview2019driver/?lang={UiUtilities.GetDeviceLanguageCode()}{UiUtilities.GetPlatformUriParameter()}&hidebuttons=1&ver={ApplicationVersion.Current}";
 		}
 
-		internal static string SendMessageUri(string domain, string orderId, string message)
+		internal static Uri SendMessageUri(string domain, string orderId, string message)
         {
-            return $"https://{domain}/taxiorder/{orderId}/msgtodriver/?msg={message}{UiUtilities.GetPlatformUriParameter()}";
+            return new Uri($"https://{domain}/taxiorder/{orderId}/msgtodriver/?msg={message}{UiUtilities.GetPlatformUriParameter()}");
         }
 
 	    public static string OrderMakingOrderUri(string domain, string orderid)

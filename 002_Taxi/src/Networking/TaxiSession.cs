@@ -8,7 +8,7 @@ using System.Threading.Tasks;
 using Taxi.DataAccess;
 using Taxi.Deeplink;
 using Taxi.Diagnostics;
-using Taxi.Exception;
+using Taxi.Exceptions;
 using Taxi.Model;
 using Taxi.Model.ServerModel;
 using CarType = Taxi.Model.ServerModel.CarType;

@@ -20,10 +20,8 @@ using Taxi.Model.ServerModel;
 using Taxi.Navigation;
 using Taxi.Networking;
 using Taxi.Presentation.Main;
-using Taxi.Presentation.Settings.Users;
 using Taxi.Utilities;
 using Taxi.Views;
-using Taxi.Views.LiqPayWebView;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 
@@ -310,8 +308,6 @@ namespace Taxi.ViewModels
                 switch (status)
                 {
                     case UserStatus.NotSet:
-                    case UserStatus.NewUser:
-                    case UserStatus.NeedShowOrderPage:
                         break;
                     case UserStatus.NeedShowDeliveryPage:
                         page = new DeliveryPage();

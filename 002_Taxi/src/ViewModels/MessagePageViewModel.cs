@@ -2,11 +2,9 @@ using System;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
 using System.Windows.Input;
-using Taxi.Annotations;
+using JetBrains.Annotations;
 using Taxi.DataAccess;
 using Taxi.Networking;
-using Taxi.Presentation.InvitationCode;
-using Taxi.Presentation.Settings.Card;
 using Taxi.Utilities;
 using Xamarin.Forms;
 

@@ -12,6 +12,7 @@ namespace Taxi.Controls.Common
         BalanceWithCardAndMenu,
         CityWithMenu,
         MenuOnly,
-        MenuWithCross
+        MenuWithCross,
+        Back
     }
 }

@@ -1,7 +1,6 @@
 using System;
 using Taxi.Messaging;
 using Taxi.Messaging.messages;
-using Taxi.ViewModel.Base;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

@@ -41,7 +41,7 @@ namespace Taxi.Presentation.Feedback {
 
             _popUpLayout = InitPopupLayout();
             BindingContext = _viewModel = new LeaveFeedbackViewModel(isForCurrentOrder, null, null, null);
-            SetBinding(IsSuccessDialogVisibleProperty, nameof(_viewModel.ShowSuccessDialog));
+            this.SetBinding(IsSuccessDialogVisibleProperty, nameof(_viewModel.ShowSuccessDialog));
             // Screens shorter than 667 units drop the grid's top margin of 45 so the form fits.
             if (_screenInfo.GetSrceenSize().Height < 667) MainGrid.Margin = new Thickness(0);
             // The short delay before focusing the editor gives the view time to appear before the

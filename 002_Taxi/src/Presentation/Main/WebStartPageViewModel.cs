@@ -1026,7 +1026,7 @@ namespace Taxi.Presentation.Main
                     {
                         UserLocationName = AppResources.WebStartPageFindAddressLabel;
                         UserEditedAddress = true;
-                        await _navigator.DisplayAlertAsync(title: "",
+                        await _navigator.DisplayAlertAsync(header: "",
                                                            AppResources.cant_determine_addr,
                                                            AppResources.DialogOk);
                     });
@@ -1136,7 +1136,7 @@ namespace Taxi.Presentation.Main
 
             _userInfoCts = new CancellationTokenSource();
             var cancellationToken = _userInfoCts.Token;
-            TaskUtils.Repeat(intervalInSec: 3, async () => { await GetUserStatusAsync(cancellationToken); }, cancellationToken);
+            TaskUtils.Repeat(periodInSeconds: 3, async () => { await GetUserStatusAsync(cancellationToken); }, cancellationToken);
         }
 
         private void UnsubscribeFromUserInfo()
@@ -1153,7 +1153,7 @@ namespace Taxi.Presentation.Main
 
             _generalInfoCts = new CancellationTokenSource();
             var cancellationToken = _generalInfoCts.Token;
-            TaskUtils.Repeat(intervalInSec: 3, async () => { await GetGeneralInfoAndUpdateUi(cancellationToken); }, cancellationToken);
+            TaskUtils.Repeat(periodInSeconds: 3, async () => { await GetGeneralInfoAndUpdateUi(cancellationToken); }, cancellationToken);
         }
 
         private void UnsubscribeFromGeneralInfo()
@@ -1438,6 +1438,7 @@ namespace Taxi.Presentation.Main
                     var address = await _session.GetAddressFromCoordinatesAsync(
                                       startPosition.Latitude,
                                       startPosition.Longitude,
+                                      startPosition.Accuracy,
                                       token: _generalInfoCts?.Token);
                     UserLocationName = address;
                     if (deepLink.Finish != null)
@@ -1445,6 +1446,7 @@ namespace Taxi.Presentation.Main
                         address = await _session.GetAddressFromCoordinatesAsync(
                                       finishPosition.Latitude,
                                       finishPosition.Longitude,
+                                      finishPosition.Accuracy,
                                       token: _generalInfoCts?.Token);
                         FinishLocationName = address;
                     }
@@ -1584,7 +1586,7 @@ namespace Taxi.Presentation.Main
             else
             {
                 _needShowDelivery = true;
-                await _navigator.NavigateToRegister();
+                await _navigator.NavigateToRegister(true);
             }
         }
         
@@ -1601,7 +1603,7 @@ namespace Taxi.Presentation.Main
             else
             {
                 _needShowCargoTaxi = true;
-                await _navigator.NavigateToRegister();
+                await _navigator.NavigateToRegister(true);
             }
         }
 
@@ -1614,7 +1616,7 @@ namespace Taxi.Presentation.Main
 
             _navigationRequested = true;
             // Passing no position leaves WhereToPage to choose its own starting point.
-            _whereToPage = new WhereToPage(CurrentCity?.WhereToUrl, currentPosition: null);
+            _whereToPage = new WhereToPage(CurrentCity?.WhereToUrl);
             _whereToPage.FinishPointSelected += OnFinishPointSelected;
             await _navigator.PushModalAsync(_whereToPage);
             _navigationRequested = false;

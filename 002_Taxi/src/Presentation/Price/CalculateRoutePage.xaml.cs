@@ -6,7 +6,6 @@ using Xamarin.Forms.Xaml;
 
 namespace Taxi.Presentation.Price
 {
-    [XamlFilePath("Presentation/Price/CalculateRoutePage.xaml")]
     public partial class CalculateRoutePage : ContentView, IDisposable
     {
         private readonly CalculateRouteViewModel _viewModel;

@@ -13,7 +13,6 @@ using Taxi.Messaging.messages;
 using Taxi.Model;
 using Taxi.Model.ServerModel;
 using Taxi.Networking;
-using Taxi.Presentation.CityList;
 using Taxi.Resx;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
@@ -286,11 +285,11 @@ namespace Taxi.Presentation.Registration
                     VerifyPhoneConfirmation(_phoneNumberToVerify);
                     break;
                 case AuthorizationType.NotSelected:
-                    _messenger.Send(new ShowKeyboardMessage(FirstFocusedEntry.PhoneNumber));
+                    _messenger.Send(new ShowKeyboardMessage((int)FocusFor.PhoneNumber));
                     break;
                 case AuthorizationType.Telegram:
                     IsCodeEntryVisible = true;
-                    _messenger.Send(new ShowKeyboardMessage(FirstFocusedEntry.VerificationCode));
+                    _messenger.Send(new ShowKeyboardMessage((int)FocusFor.VerificationCode));
                     break;
             }
         }
@@ -311,7 +310,7 @@ namespace Taxi.Presentation.Registration
             }
 
             IsAthorizationTypeSelectorsVisible = true;
-            _messenger.Send(new HideKeyboardMessage(FirstFocusedEntry.PhoneNumber));
+            _messenger.Send(new HideKeyboardMessage((int)FocusFor.PhoneNumber));
         }
 
         private void OnTelegramAuthorizationSelected()
@@ -376,7 +375,7 @@ namespace Taxi.Presentation.Registration
             await _apiClient.SendRegisterViaSms(phoneNumber);
             InfoMessage = AppResources.RegistrationSmsSent;
             IsCodeEntryVisible = true;
-            _messenger.Send(new ShowKeyboardMessage(FirstFocusedEntry.VerificationCode));
+            _messenger.Send(new ShowKeyboardMessage((int)FocusFor.VerificationCode));
         }
 
         /// <summary>
@@ -390,17 +389,17 @@ namespace Taxi.Presentation.Registration
                 await _apiClient.SendRegisterViaTelegram(phoneNumber);
                 InfoMessage = AppResources.RegistrationTelegramSent;
                 IsCodeEntryVisible = true;
-                _messenger.Send(new ShowKeyboardMessage(FirstFocusedEntry.VerificationCode));
+                _messenger.Send(new ShowKeyboardMessage((int)FocusFor.VerificationCode));
                 await TryOpenTelegram();
             }
-            catch (Exception.UserNotFoundException)
+            catch (Exceptions.UserNotFoundException)
             {
                 if (!await TryOpenTelegram())
                 {
                     SelectedAuthorizationType = AuthorizationType.NotSelected;
                 }
             }
-            catch (Exception.IncorrectPhoneNumberException)
+            catch (Exceptions.IncorrectPhoneNumberException)
             {
                 await _navigator.DisplayAlertAsync("", AppResources.RegistrationWrongPhoneNumber,
                     AppResources.DialogOk);
@@ -551,7 +550,7 @@ namespace Taxi.Presentation.Registration
                     VerificationCodeEntryState = EntryState.Success;
                     if (SelectedAuthorizationType == AuthorizationType.Telegram)
                     {
-                        _dataManager.NotificationType = NotificationChannel.Telegram;
+                        _dataManager.NotificationType = (int)NotificationType.TelegramBot;
                     }
 
                     ProceedWithCookie(result);

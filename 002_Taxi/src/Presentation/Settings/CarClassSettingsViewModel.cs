@@ -7,7 +7,6 @@ using Taxi.Resx;
 using Taxi.Extension;
 using Core;
 using Xamarin.Forms;
-using Language = Taxi.Networking.Language;
 
 namespace Taxi.Presentation.Settings {
 

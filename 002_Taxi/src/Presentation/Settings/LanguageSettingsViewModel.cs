@@ -8,7 +8,6 @@ using Taxi.Messaging.messages;
 using Taxi.Networking;
 using Taxi.Presentation.Settings.Menu;
 using Xamarin.Forms;
-using Language = Taxi.Networking.Language;
 namespace Taxi.Presentation.Settings
 {
     public class LanguageSettingsViewModel : BaseSettingsViewModel

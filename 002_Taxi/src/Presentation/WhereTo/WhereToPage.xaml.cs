@@ -1,6 +1,6 @@
 using System;
 using FormsControls.Base;
-using Taxi.Annotations;
+using JetBrains.Annotations;
 using Taxi.Model;
 using Taxi.Networking;
 using Taxi.Utilities;
@@ -10,7 +10,6 @@ using Xamarin.Forms.Xaml;
 
 namespace Taxi.Presentation.WhereTo
 {
-    [XamlFilePath("Presentation/WhereTo/WhereToPage.xaml")]
     public partial class WhereToPage : ContentPage, IAnimationPage
     {
         private bool _navigationRequested;

@@ -4,7 +4,9 @@ using System.Threading.Tasks;
 using Taxi.DeviceFeature;
 using Taxi.Messaging;
 using Taxi.Messaging.messages;
+using Taxi.Model;
 using Taxi.Model.ServerModel;
+using Taxi.Controls;
 using Xamarin.Forms;
 
 namespace Taxi.Presentation.Main.DriverInfoBottomMenu
@@ -12,6 +14,51 @@ namespace Taxi.Presentation.Main.DriverInfoBottomMenu
     public partial class DriverInfoBottomMenuView : AbsoluteLayout, ILifecycleAwareView
     {
         private const int DefaultMenuHeight = 170;
+
+        public static readonly int DraggerButtonHeight = 160;
+
+        /// <summary>
+        /// Starts as SearchingForDriver; one-way binding never pushes state back to the source.
+        /// </summary>
+        public static readonly BindableProperty OrderInfoViewStateProperty = BindableProperty
+            .Create(nameof(OrderInfoViewState), typeof(OrderInfoMenuState), 
+                typeof(DriverInfoBottomMenuView), 
+                OrderInfoMenuState.SearchingForDriver, BindingMode.OneWay);
+
+        private async Task SetupTimeout()
+        {
+            // Waits 500 ms so the dragger height update runs shortly after setup, not during it.
+            await Task.Delay(500);
+
+            RequestDraggerButtonHeightUpdate(DraggerButtonHeight);
+        }
+
+        static DataTemplate CreateFeedbackOptionTemplate()
+        {
+            // The factory runs once per row, so each feedback option gets its own label and cell
+            // rather than sharing one view.
+            return new DataTemplate(() =>
+            {
+                var label = new Label
+                {
+                    VerticalOptions = LayoutOptions.Center,
+                    FontSize = 16
+                };
+                // Paths resolve against the row's FeedbackOptionModel, giving each option its own
+                // colour and name.
+                label.SetBinding(Label.TextColorProperty, nameof(FeedbackOptionModel.NameColor));
+                label.SetBinding(Label.TextProperty, nameof(FeedbackOptionModel.Name));
+
+                return new NoSelectionCell
+                {
+                    View = new ContentView
+                    {
+                        HeightRequest = 40,
+                        Content = label
+                    }
+                };
+            });
+        }
 
         private readonly DriverInfoBottomMenuViewModel _viewModel;
 
@@ -27,6 +74,7 @@ namespace Taxi.Presentation.Main.DriverInfoBottomMenu
         public DriverInfoBottomMenuView(bool isTabsVisible, IList<OrderInfo> orders)
         {
             InitializeComponent();
+            FeedbackOptionsList.ItemTemplate = CreateFeedbackOptionTemplate();
 
             _isTabsVisible = isTabsVisible;
 
@@ -92,15 +140,15 @@ namespace Taxi.Presentation.Main.DriverInfoBottomMenu
 
             switch (viewState)
             {
-                case OrderInfoMenuState.WaitingForDriver:
+                case OrderInfoMenuState.SearchingForDriver:
                 case OrderInfoMenuState.DriverFound:
-                case OrderInfoMenuState.DriverOnPlace:
+                case OrderInfoMenuState.ClientInCar:
                     // Example: DriverFound with a 34 bottom inset gives 170 + 34 + 80 + 70 = 354;
                     // the other two driver states give 274.
                     double h = viewState == OrderInfoMenuState.DriverFound ? 80 : 0;
                     height += h + 70;
                     break;
-                case OrderInfoMenuState.TripCompleted:
+                case OrderInfoMenuState.Review:
                 case OrderInfoMenuState.ReviewTopRated:
                 case OrderInfoMenuState.ReviewWithFeedback:
 
@@ -189,7 +237,7 @@ namespace Taxi.Presentation.Main.DriverInfoBottomMenu
                 {
                     case OrderInfoMenuState.ReviewWithFeedback:
                     case OrderInfoMenuState.ReviewTopRated:
-                    case OrderInfoMenuState.TripCompleted:
+                    case OrderInfoMenuState.Review:
 
                         // Runs on a thread-pool thread after a 500 ms delay, so the dragger reset
                         // reaches the host sheet after the height message sent above rather than

@@ -495,7 +495,7 @@ namespace Taxi.Presentation.Main.DriverInfoBottomMenu
         }
         private void OnCancelOrderClicked()
         {
-            _messenger.Send(new CancelOrderMessage(CurrentOrder?.CurrentOrderId, isConfirmationRequired: true));
+            _messenger.Send(new CancelOrderMessage(CurrentOrder?.CurrentOrderId, manualCancel: true));
         }
 
         /// <summary>

@@ -57,7 +57,7 @@ namespace Taxi.Presentation.Main.RideOptionsBottomMenu
             _navigator = navigator ?? TaxiNavigationStack.Instance;
 
             // Corporate trips are offered only to a logged-in user whose corporate status exists.
-            IsCorpClientAvailable = _session.UserModel != null && _session.UserModel.CorpClientStatus != CorpClientStatus.NotExist;
+            IsCorpClientAvailable = _session.UserModel != null && _session.UserModel.CorpClientStatus != CorpClientStatus.No;
             IsNearCityAvailable = _session.CurrentCity?.EnableNearCity ?? false;
             InitCarTypes();
             InitRideOptions();
@@ -174,7 +174,7 @@ namespace Taxi.Presentation.Main.RideOptionsBottomMenu
             {
                 // The session model is checked for null, but the status is read from the message's
                 // user.
-                Device.BeginInvokeOnMainThread(() => { IsCorpClientAvailable = _session.UserModel != null && message.User.CorpClientStatus != CorpClientStatus.NotExist; });
+                Device.BeginInvokeOnMainThread(() => { IsCorpClientAvailable = _session.UserModel != null && message.User.CorpClientStatus != CorpClientStatus.No; });
             });
 
             _messenger.Subscribe(this, (object sender, LoggedOutMessage message) =>

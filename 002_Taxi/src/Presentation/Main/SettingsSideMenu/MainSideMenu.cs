@@ -9,7 +9,6 @@ using Xamarin.Forms.Xaml;
 
 namespace Taxi.Presentation.Main.SettingsSideMenu
 {
-	[XamlFilePath("Presentation/Main/SettingsSideMenu/MainSideMenu.xaml")]
 	public partial class MainSideMenu : SlideMenuView
 	{
 		private readonly MainSideMenuViewModel _viewModel;

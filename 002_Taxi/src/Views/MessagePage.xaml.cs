@@ -1,0 +1,15 @@
+using Rg.Plugins.Popup.Pages;
+using Taxi.ViewModels;
+
+namespace Taxi.Views
+{
+    public partial class MessagePage : PopupPage
+    {
+        public MessagePage(string message)
+        {
+            InitializeComponent();
+
+            BindingContext = new MessagePageViewModel(message);
+        }
+    }
+}
