@@ -10,8 +10,6 @@ using Android.Views;
 using AndroidX.AppCompat.App;
 using AndroidX.Browser.CustomTabs;
 using Core;
-using Core.Entity;
-using Core.Utils.Logger;
 using FormsControls.Droid;
 using Java.Util;
 using Plugin.Connectivity;
@@ -66,6 +64,7 @@ namespace Taxi.Droid
                 DataHost = "shop.example",
                 DataPathPrefix = "/restaurant",
                 Categories = new string[] { Android.Content.Intent.CategoryDefault, Android.Content.Intent.CategoryBrowsable })]
+    [Activity(MainLauncher = true, LaunchMode = LaunchMode.SingleTop, Theme = "@style/MainTheme")]
     public class MainActivity : FormsAppCompatActivity, CustomTabActivityHelper.IConnectionCallback
     {
         // Passed to Adjust together with the environment below when the activity is created.
