@@ -1,0 +1,65 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Taxi.Tests
+{
+    /// <summary>
+    /// The server stand-in, started once for the tests that run the app against it.
+    /// </summary>
+    public sealed class ServerFixture : IDisposable
+    {
+        private readonly Microsoft.AspNetCore.Builder.WebApplication _server;
+
+        public ServerFixture()
+        {
+            _server = TaxiServer.Program.Create();
+            _server.StartAsync().GetAwaiter().GetResult();
+        }
+
+        public void Dispose() => _server.StopAsync().GetAwaiter().GetResult();
+    }
+
+    [CollectionDefinition("server")]
+    public class ServerCollection : ICollectionFixture<ServerFixture>
+    {
+    }
+
+    /// <summary>
+    /// A phone on the device stand-in: each Run is a cold start of the app (TaxiDroid) in its own
+    /// process, with the device settings given, the screen's commands typed, and what it printed.
+    /// </summary>
+    public sealed class Device
+    {
+        public string Folder { get; } = Directory.CreateTempSubdirectory("taxi-device").FullName;
+
+        public Dictionary<string, string> Settings { get; } = new Dictionary<string, string> { ["TAXI_GPS"] = "50.4513,30.5199" };
+
+        public string Run(params string[] commands)
+        {
+            var start = new ProcessStartInfo("dotnet", Path.Combine(AppContext.BaseDirectory, "TaxiDroid.dll"))
+            {
+                RedirectStandardInput = true,
+                RedirectStandardOutput = true,
+                RedirectStandardError = true,
+                WorkingDirectory = AppContext.BaseDirectory
+            };
+            start.Environment["TAXI_DEVICE_DIR"] = Folder;
+            foreach (var setting in Settings)
+            {
+                start.Environment[setting.Key] = setting.Value;
+            }
+
+            using var app = Process.Start(start);
+            var error = app.StandardError.ReadToEndAsync();
+            app.StandardInput.WriteLine(string.Join("\n", commands) + "\nquit");
+            var output = app.StandardOutput.ReadToEndAsync();
+            Assert.True(app.WaitForExit(120000), "the app did not quit");
+            return output.Result + error.Result;
+        }
+    }
+}
