@@ -786,6 +786,11 @@ namespace Android.Webkit
                 return;
             }
 
+            if (_scripts.Count == 0 || _scripts[^1] != script)
+            {
+                Launcher.Current?.Screen.Print($"(web view runs {script})");
+            }
+
             _scripts.Add(script);
             if (resultCallback != null)
             {

@@ -258,6 +258,7 @@ namespace Phone
         private readonly Android.App.Activity _activity;
         private readonly List<Page> _modals = new List<Page>();
         private readonly Dictionary<VisualElement, IVisualElementRenderer> _renderers = new Dictionary<VisualElement, IVisualElementRenderer>();
+        private readonly HashSet<TimePicker> _timePickers = new HashSet<TimePicker>();
         private List<Page> _appeared = new List<Page>();
         private bool _attached;
 
@@ -319,6 +320,9 @@ namespace Phone
         }
 
         public static bool IsSlideMenuShown(View menu) => menu.GetType().GetProperty("IsShown")?.GetValue(menu) is true;
+
+        // A hidden up menu still shows its dragger part (e.g. a collapsed bottom sheet).
+        public static bool IsSlideMenuPeeking(View menu) => menu.GetType().GetProperty("DraggerButtonHeight")?.GetValue(menu) is double h && h > 0;
 
         private static bool IsSlideMenu(Type type) => type != null && (type.FullName == "SlideOverKit.SlideMenuView" || IsSlideMenu(type.BaseType));
 
@@ -492,6 +496,22 @@ namespace Phone
             return shown;
         }
 
+        // Android's time picker dialog for a focused TimePicker: answered with a time "hh:mm", OK (the time shown) or Cancel.
+        private static bool ShowTimeDialog(TimePicker picker)
+        {
+            var shown = picker.Time.ToString(@"hh\:mm");
+            Launcher.Current.Screen.ShowDialog(new Dialog("Time picker", null, null, new[] { "OK", "Cancel" }, answer =>
+            {
+                if (answer != "Cancel" && TimeSpan.TryParseExact(answer == "OK" ? shown : answer, @"h\:mm", System.Globalization.CultureInfo.InvariantCulture, out var time))
+                {
+                    picker.SetValueFromRenderer(TimePicker.TimeProperty, time);
+                }
+
+                picker.SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, false);
+            }, () => picker.SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, false)) { Input = shown, Placeholder = "hh:mm" });
+            return true;
+        }
+
         private void Enable(Element element, HashSet<VisualElement> seen)
         {
             if (element is VisualElement visual)
@@ -502,6 +522,11 @@ namespace Phone
                 }
 
                 visual.IsPlatformEnabled = true;
+                if (visual is TimePicker picker && _timePickers.Add(picker))
+                {
+                    picker.FocusChangeRequested += (sender, args) => args.Result = args.Focus && ShowTimeDialog(picker);
+                }
+
                 if (!_renderers.ContainsKey(visual))
                 {
                     var type = Registrar.Registered.GetHandlerType(visual.GetType());

@@ -253,9 +253,11 @@ namespace Phone
 
         private string Type(string args)
         {
-            var space = args.IndexOf(' ');
-            var name = space < 0 ? args : args.Substring(0, space);
-            var text = space < 0 ? "" : args.Substring(space + 1);
+            // The entry's name or placeholder may have several words: the most leading words that name an entry.
+            var words = args.Split(' ');
+            var count = Enumerable.Range(1, words.Length).LastOrDefault(n => FindEntry(string.Join(" ", words.Take(n))) != null);
+            var name = string.Join(" ", words.Take(Math.Max(count, 1)));
+            var text = string.Join(" ", words.Skip(Math.Max(count, 1)));
             if (!(FindEntry(name) is InputView input))
             {
                 return $"no entry called \"{name}\" on the screen";
@@ -413,9 +415,9 @@ namespace Phone
             {
                 lines.Add($"== {page.GetType().Name}{(string.IsNullOrEmpty(page.Title) ? "" : ": " + page.Title)}{(page.IsBusy ? " (busy)" : "")} ==");
                 Walk(page, items, null, false);
-                foreach (var menu in FormsHost.SlideMenus(page).Where(FormsHost.IsSlideMenuShown))
+                foreach (var menu in FormsHost.SlideMenus(page).Where(m => FormsHost.IsSlideMenuShown(m) || FormsHost.IsSlideMenuPeeking(m)))
                 {
-                    items.Add(new Item("menu", menu.GetType().Name, null, menu));
+                    items.Add(new Item("menu", menu.GetType().Name + (FormsHost.IsSlideMenuShown(menu) ? "" : " (collapsed)"), null, menu));
                     Walk(menu, items, null, false);
                 }
             }
