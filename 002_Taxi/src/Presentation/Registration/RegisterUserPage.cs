@@ -592,10 +592,11 @@ namespace Taxi.Presentation.Registration
         {
             try
             {
+                var timeSelected = _settings.TimeSelected;
                 var orderId = await _apiClient.MakeOrderAsync(_startAddress, _finishAddress, null, false,
                     _intermediateAddresses);
                 _messenger.Send(new SuccessfulRideRequestMessage(orderId));
-                if (_settings.TimeSelected)
+                if (timeSelected)
                 {
                     _settings.TimeSelected = false;
                     _session.CleanOrderSessionData();
