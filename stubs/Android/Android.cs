@@ -442,6 +442,8 @@ namespace Android.Content
 
         public Android.Net.Uri Data { get; set; }
 
+        internal bool CustomTab { get; set; }
+
         public Intent SetData(Android.Net.Uri data)
         {
             Data = data;
@@ -787,6 +789,7 @@ namespace Android.Webkit
             }
 
             _scripts.Add(script);
+            Launcher.Current?.Screen.Print($"(web view \"{Title}\" runs {script})");
             if (resultCallback != null)
             {
                 Android.OS.Looper.MainLooper.Post(() => resultCallback.OnReceiveValue(null), 0);
@@ -938,7 +941,7 @@ namespace AndroidX.Browser.CustomTabs
         {
         }
 
-        public Intent Intent { get; } = new Intent(Intent.ActionView);
+        public Intent Intent { get; } = new Intent(Intent.ActionView) { CustomTab = true };
 
         public void LaunchUrl(Context context, Android.Net.Uri url) => context.StartActivity(Intent.SetData(url));
 
@@ -962,7 +965,7 @@ namespace AndroidX.Browser.CustomTabs
 
         public static bool BindCustomTabsService(Context context, string packageName, CustomTabsServiceConnection connection)
         {
-            if (packageName != BrowserPackage)
+            if (packageName != BrowserPackage || !DeviceSettings.CustomTabs)
             {
                 return false;
             }

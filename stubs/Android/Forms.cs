@@ -1,4 +1,4 @@
-// Stand-in for Xamarin.Forms.Platform.Android: Forms.Init/SetFlags, FormsAppCompatActivity, ViewRenderer and a headless platform whose main thread is the main looper.
+// Stand-in for Xamarin.Forms.Platform.Android: Forms.Init/SetFlags, FormsAppCompatActivity, ViewRenderer, the WebView renderer and a headless platform whose main thread is the main looper.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -15,6 +15,8 @@ using Android.Content;
 using Android.OS;
 using Phone;
 using Xamarin.Forms.Internals;
+
+[assembly: Xamarin.Forms.ExportRenderer(typeof(Xamarin.Forms.WebView), typeof(Xamarin.Forms.Platform.Android.WebViewRenderer))]
 
 namespace Xamarin.Forms
 {
@@ -172,6 +174,28 @@ namespace Xamarin.Forms.Platform.Android
         private void OnPropertyChanged(object sender, PropertyChangedEventArgs e) => OnElementPropertyChanged(sender, e);
     }
 
+    // The platform's own renderer of a Forms WebView: a native web view that loads the URL source.
+    public class WebViewRenderer : ViewRenderer<WebView, global::Android.Webkit.WebView>
+    {
+        public WebViewRenderer(Context context) : base(context)
+        {
+        }
+
+        protected override void OnElementChanged(ElementChangedEventArgs<WebView> e)
+        {
+            SetNativeControl(Control ?? new global::Android.Webkit.WebView(Context));
+            OnElementPropertyChanged(this, new PropertyChangedEventArgs(WebView.SourceProperty.PropertyName));
+        }
+
+        protected override void OnElementPropertyChanged(object sender, PropertyChangedEventArgs e)
+        {
+            if (e.PropertyName == WebView.SourceProperty.PropertyName && Element?.Source is UrlWebViewSource source)
+            {
+                Control.LoadUrl(source.Url);
+            }
+        }
+    }
+
     public class FormsAppCompatActivity : global::AndroidX.AppCompat.App.AppCompatActivity
     {
         private FormsHost _host;
@@ -318,7 +342,9 @@ namespace Phone
             }
         }
 
-        public static bool IsSlideMenuShown(View menu) => menu.GetType().GetProperty("IsShown")?.GetValue(menu) is true;
+        // Shown, or peeking with its dragger part above the bottom edge (SlideOverKit's up menus).
+        public static bool IsSlideMenuShown(View menu) => menu.GetType().GetProperty("IsShown")?.GetValue(menu) is true
+            || menu.GetType().GetProperty("DraggerButtonHeight")?.GetValue(menu) is double peek && peek > 0;
 
         private static bool IsSlideMenu(Type type) => type != null && (type.FullName == "SlideOverKit.SlideMenuView" || IsSlideMenu(type.BaseType));
 

@@ -36,6 +36,9 @@ namespace Phone
 
         public static string Microphone => Env("TAXI_MICROPHONE");
 
+        // Whether the phone's browser offers the Custom Tabs service.
+        public static bool CustomTabs => !string.Equals(Env("TAXI_CUSTOM_TABS"), "off", StringComparison.OrdinalIgnoreCase);
+
         // The GPS position, or null when location is off.
         public static (double Latitude, double Longitude, double? Accuracy)? Gps
         {
@@ -111,6 +114,7 @@ namespace Phone
         public Intent Intent;
         public Activity Caller;
         public int RequestCode;
+        public Android.Webkit.WebView Page;
     }
 
     // What Android does for the app: starts its main launcher activity, runs the main looper, and drives the activity lifecycle from the user's actions.
@@ -412,7 +416,7 @@ namespace Phone
 
             var name = intent.Data?.Scheme?.ToLowerInvariant() switch
             {
-                "http" or "https" => "Browser",
+                "http" or "https" => intent.CustomTab ? "Custom tab" : "Browser",
                 "tel" => "Phone",
                 "market" => "Play Store",
                 "mailto" => "Mail",
@@ -427,7 +431,14 @@ namespace Phone
 
             var below = TopActivity;
             Pause(below);
-            _stack.Add(new ExternalApp { Name = name, Intent = intent, Caller = caller, RequestCode = requestCode });
+            var app = new ExternalApp { Name = name, Intent = intent, Caller = caller, RequestCode = requestCode };
+            _stack.Add(app);
+            if (intent.CustomTab)
+            {
+                app.Page = new Android.Webkit.WebView(caller);
+                app.Page.LoadUrl(intent.Data.ToString());
+            }
+
             Screen.Print($"({name} opens {intent.Data})");
             StopActivity(below);
         }
@@ -501,6 +512,7 @@ namespace Phone
             {
                 case ExternalApp app:
                     _stack.RemoveAt(_stack.Count - 1);
+                    app.Page?.Destroy();
                     if (TopActivity is Activity below)
                     {
                         Resume(below, () =>

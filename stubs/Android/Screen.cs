@@ -395,7 +395,7 @@ namespace Phone
             else if (top is ExternalApp app)
             {
                 lines.Add($"== {app.Name} ==");
-                lines.Add("  " + app.Intent.Data);
+                lines.Add("  " + (app.Page == null ? app.Intent.Data : $"{app.Page.Url} \"{app.Page.Title}\"{(app.Page.IsLoading ? " (loading)" : "")}"));
             }
             else if (_dialogs.Count > 0)
             {
@@ -490,7 +490,7 @@ namespace Phone
                 case ItemsView itemsView:
                     CollectionItems(itemsView, items);
                     return;
-                case WebView web:
+                case WebView web when FormsHost.Current?.RendererOf(web) == null:
                     items.Add(new Item("web", (web.Source as UrlWebViewSource)?.Url ?? "(html)", name, web));
                     return;
             }

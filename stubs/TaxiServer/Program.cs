@@ -23,7 +23,15 @@ public static class Program
         app.Run(async ctx =>
         {
             var r = ctx.Request;
-            var form = r.HasFormContentType ? await r.ReadFormAsync() : null;
+            IFormCollection form = null;
+            try
+            {
+                form = r.HasFormContentType ? await r.ReadFormAsync() : null;
+            }
+            catch (InvalidDataException)
+            {
+                // A multipart body without parts (an empty MultipartFormDataContent) carries no fields.
+            }
             var req = new Req(r.Host.Host, r.Path.Value, r.Path.Value.Split('/', StringSplitOptions.RemoveEmptyEntries), r.Query, form);
             Reply reply;
             lock (backend)
