@@ -233,6 +233,7 @@ namespace Taxi.Presentation.Registration
 
             PhoneNumberEntry = new Entry
             {
+                StyleId = nameof(PhoneNumberEntry),
                 FontSize = 18,
                 HeightRequest = 40,
                 Keyboard = Keyboard.Telephone,
@@ -372,6 +373,7 @@ namespace Taxi.Presentation.Registration
 
             VerificationCodeEntry = new Entry
             {
+                StyleId = nameof(VerificationCodeEntry),
                 HorizontalOptions = LayoutOptions.Center,
                 HorizontalTextAlignment = TextAlignment.Center,
                 WidthRequest = 120,
@@ -510,7 +512,8 @@ namespace Taxi.Presentation.Registration
         {
             // Throws if the key is absent from the application resources, or if the stored value
             // isn't a T.
-            return (T)Application.Current.Resources[key];
+            var value = Application.Current.Resources[key];
+            return value is OnPlatform<T> onPlatform ? onPlatform : (T)value;
         }
 
         /// <summary>
