@@ -106,12 +106,10 @@ namespace Taxi.Model.ServerModel
 
         public override bool Equals(object obj) => Equals(obj as UserModel);
 
-        /// <summary>
-        /// Status is not compared, so two users that differ only in status are equal.
-        /// </summary>
         public bool Equals(UserModel other)
         {
             return other != null &&
+                   Status == other.Status &&
                    ClientDebtMessage == other.ClientDebtMessage &&
                    ServiceMessage == other.ServiceMessage &&
                    UserBalance == other.UserBalance &&
