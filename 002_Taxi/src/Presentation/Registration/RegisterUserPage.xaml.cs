@@ -233,6 +233,7 @@ namespace Taxi.Presentation.Registration
 
             PhoneNumberEntry = new Entry
             {
+                StyleId = nameof(PhoneNumberEntry),
                 FontSize = 18,
                 HeightRequest = 40,
                 Keyboard = Keyboard.Telephone,
@@ -372,6 +373,7 @@ namespace Taxi.Presentation.Registration
 
             VerificationCodeEntry = new Entry
             {
+                StyleId = nameof(VerificationCodeEntry),
                 HorizontalOptions = LayoutOptions.Center,
                 HorizontalTextAlignment = TextAlignment.Center,
                 WidthRequest = 120,
