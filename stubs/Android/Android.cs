@@ -788,11 +788,6 @@ namespace Android.Webkit
                 return;
             }
 
-            if (_scripts.Count == 0 || _scripts[^1] != script)
-            {
-                Launcher.Current?.Screen.Print($"(web view runs {script})");
-            }
-
             _scripts.Add(script);
             Launcher.Current?.Screen.Print($"(web view \"{Title}\" runs {script})");
             if (resultCallback != null)

@@ -343,9 +343,7 @@ namespace Phone
             }
         }
 
-        // Shown, or peeking with its dragger part above the bottom edge (SlideOverKit's up menus).
-        public static bool IsSlideMenuShown(View menu) => menu.GetType().GetProperty("IsShown")?.GetValue(menu) is true
-            || menu.GetType().GetProperty("DraggerButtonHeight")?.GetValue(menu) is double peek && peek > 0;
+        public static bool IsSlideMenuShown(View menu) => menu.GetType().GetProperty("IsShown")?.GetValue(menu) is true;
 
         // A hidden up menu still shows its dragger part (e.g. a collapsed bottom sheet).
         public static bool IsSlideMenuPeeking(View menu) => menu.GetType().GetProperty("DraggerButtonHeight")?.GetValue(menu) is double h && h > 0;

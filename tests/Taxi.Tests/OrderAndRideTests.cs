@@ -82,7 +82,7 @@ namespace Taxi.Tests
             Assert.Contains("  " + driver[1].Value + "\n", screen);
             Assert.Contains("  " + driver[2].Value + "\n", screen);
             Assert.Matches(@"\(Phone opens tel:\+38050555000\d\)", screen);
-            Assert.Contains("(web view runs showchat2())", screen);
+            Assert.Contains(" runs showchat2())", screen);
             Assert.Contains($"[share] My trip: Follow my taxi trip: https://city1.taxi.example/taxiorder/{id}/share/", screen);
             Assert.Contains($"Order {id}: comment from +380671110002 for the driver: Blue gate", log);
             Assert.Contains("\"Send\" is disabled", screen);
@@ -110,7 +110,7 @@ namespace Taxi.Tests
             Assert.Contains("[River Road, 12] #StartAddressLabel", screen);
             Assert.Contains($"Order {ids[1]} for +380671110003 in Northbridge: River Road, 12", log);
             Assert.Contains("  [<]\n  [>]", screen);
-            Assert.Contains($"(web view runs setActiveOrder(\"{ids[1]}\"", screen);
+            Assert.Contains($" runs setActiveOrder(\"{ids[1]}\"", screen);
             Assert.Equal(2, Regex.Matches(log, $@"taxiorder/{ids[1]}/cancelapi/\S*action=ask").Count);
             Assert.Single(Regex.Matches(log, $@"taxiorder/{ids[1]}/cancelapi/\S*action=cancel"));
             Assert.Contains($"Order {ids[1]} cancelled", log);

@@ -9,7 +9,7 @@ namespace Taxi.Controls
 {
     public class TintedCachedImage : CachedImage
     {
-        public static BindableProperty TintColorProperty = BindableProperty.Create("TintColor", typeof(Color), typeof(TintedCachedImage), Color.Transparent, BindingMode.OneWay, propertyChanged: UpdateColor);
+        public static BindableProperty TintColorProperty = BindableProperty.Create("TintColor", typeof(Color), typeof(TintedCachedImage), Color.Transparent, BindingMode.TwoWay, propertyChanged: UpdateColor);
 
         public Color TintColor
         {
