@@ -744,7 +744,7 @@ namespace Android.Webkit
         }
     }
 
-    // A web view that fetches its page from the network (the server stand-in) and keeps its JavaScript interfaces; no script runs in it.
+    // A web view that fetches its page from the network (the server stand-in) and keeps its JavaScript interfaces; no script runs in it, each one evaluated is shown.
     public class WebView : Android.Views.View
     {
         private static readonly HttpClient Http = new HttpClient(new HttpClientHandler { CookieContainer = new System.Net.CookieContainer() });
@@ -787,6 +787,7 @@ namespace Android.Webkit
             }
 
             _scripts.Add(script);
+            Launcher.Current?.Screen.Print($"(script: {script})");
             if (resultCallback != null)
             {
                 Android.OS.Looper.MainLooper.Post(() => resultCallback.OnReceiveValue(null), 0);

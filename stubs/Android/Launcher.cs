@@ -94,6 +94,16 @@ namespace Phone
         }
     }
 
+    // The connection the app's own HTTP requests take: with the network off they fail as on a phone without one.
+    internal sealed class NetworkProxy : System.Net.IWebProxy
+    {
+        public System.Net.ICredentials Credentials { get; set; }
+
+        public Uri GetProxy(Uri destination) => new Uri("http://no-network.invalid");
+
+        public bool IsBypassed(Uri host) => DeviceSettings.NetworkOn;
+    }
+
     internal enum ActivityState
     {
         Created,
@@ -123,17 +133,20 @@ namespace Phone
         private readonly ManualResetEventSlim _ended = new ManualResetEventSlim();
         private readonly HashSet<string> _held;
         private readonly List<WeakReference<Android.Webkit.WebView>> _webViews = new List<WeakReference<Android.Webkit.WebView>>();
+        private readonly string _link;
         private bool _home;
 
-        private Launcher(Assembly app, TextWriter output)
+        private Launcher(Assembly app, TextWriter output, string link)
         {
             App = app;
+            _link = link;
             _activityType = app.GetTypes().FirstOrDefault(t => typeof(Activity).IsAssignableFrom(t) && t.GetCustomAttribute<ActivityAttribute>()?.MainLauncher == true)
                             ?? throw new InvalidOperationException("No [Activity(MainLauncher = true)] activity in " + app.GetName().Name);
             _activityAttribute = _activityType.GetCustomAttribute<ActivityAttribute>();
             _held = File.Exists(HeldFile) ? File.ReadAllLines(HeldFile).ToHashSet() : new HashSet<string>();
             Looper = new Looper();
             Screen = new Screen(this, output);
+            System.Net.Http.HttpClient.DefaultProxy = new NetworkProxy();
             SharedPreferencesFile.CloseAll();
             Java.Util.Locale.Default = null;
             ApplicationContext = new Android.App.Application(new DeviceContext(this, new Configuration()));
@@ -167,10 +180,10 @@ namespace Phone
 
         private static string HeldFile => Path.Combine(DeviceSettings.DeviceDir, "permissions");
 
-        // Starts the app and answers the screen's commands from input, one a line, until quit, the end of input, or the app's end. Returns 0, or 1 after a crash.
-        public static int Run(Assembly app, TextReader input, TextWriter output)
+        // Starts the app (by a link, when given, as when another app opens it) and answers the screen's commands from input, one a line, until quit, the end of input, or the app's end. Returns 0, or 1 after a crash.
+        public static int Run(Assembly app, TextReader input, TextWriter output, string link = null)
         {
-            var launcher = Start(app, output);
+            var launcher = Start(app, output, link);
             var lines = Task.Run(() => input.ReadLine());
             while (launcher.IsRunning)
             {
@@ -193,9 +206,9 @@ namespace Phone
         }
 
         // Starts the app on its own main thread and returns once the launcher activity is resumed (or has crashed).
-        public static Launcher Start(Assembly app, TextWriter output = null)
+        public static Launcher Start(Assembly app, TextWriter output = null, string link = null)
         {
-            var launcher = new Launcher(app, output ?? Console.Out);
+            var launcher = new Launcher(app, output ?? Console.Out, link);
             Current = launcher;
             new Thread(launcher.Main) { Name = "main", IsBackground = true }.Start();
             launcher._ready.Wait();
@@ -272,7 +285,7 @@ namespace Phone
         private void Main()
         {
             Looper.MainLooper = Looper;
-            Post(() => Launch(new Intent(Intent.ActionMain)));
+            Post(() => Launch(_link == null ? new Intent(Intent.ActionMain) : new Intent(Intent.ActionView, Android.Net.Uri.Parse(_link))));
             Screen.StartTicking();
             try
             {

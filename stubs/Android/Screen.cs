@@ -1,4 +1,4 @@
-// Stand-in for the phone's display and touch screen: a text view of what the app shows, and the user's commands (tap, type, done, answer, back, open, js, wait, sleep, resume, quit).
+// Stand-in for the phone's display and touch screen: a text view of what the app shows, and the user's commands (tap, type, done, answer, back, open, js, wait, sleep, resume, network, quit).
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -127,6 +127,7 @@ namespace Phone
                     "wait" => Wait(rest),
                     "quit" => Quit(),
                     "js" => Js(rest),
+                    "network" => Network(rest),
                     _ => _launcher.Invoke(() => verb switch
                     {
                         "tap" => Tap(rest),
@@ -137,7 +138,7 @@ namespace Phone
                         "open" => _launcher.Open(rest),
                         "sleep" => Do(_launcher.Sleep),
                         "resume" => Do(_launcher.Wake),
-                        _ => "unknown command " + verb + "; commands: tap, type, done, answer, back, open, js, wait, sleep, resume, quit"
+                        _ => "unknown command " + verb + "; commands: tap, type, done, answer, back, open, js, wait, sleep, resume, network, quit"
                     })
                 };
             }
@@ -212,6 +213,18 @@ namespace Phone
             }
 
             _launcher.WaitForEnd(TimeSpan.FromSeconds(s));
+            return null;
+        }
+
+        // The phone's network switched on or off while the app runs (the TAXI_NETWORK setting).
+        private static string Network(string state)
+        {
+            if (state != "on" && state != "off")
+            {
+                return "network takes on or off";
+            }
+
+            Environment.SetEnvironmentVariable("TAXI_NETWORK", state);
             return null;
         }
 

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -39,9 +40,12 @@ namespace Taxi.Tests
 
         public Dictionary<string, string> Settings { get; } = new Dictionary<string, string> { ["TAXI_GPS"] = "50.4513,30.5199" };
 
+        // The link the app is started by, or null for the launcher icon.
+        public string Link { get; set; }
+
         public string Run(params string[] commands)
         {
-            var start = new ProcessStartInfo("dotnet", Path.Combine(AppContext.BaseDirectory, "TaxiDroid.dll"))
+            var start = new ProcessStartInfo("dotnet", new[] { Path.Combine(AppContext.BaseDirectory, "TaxiDroid.dll"), Link }.OfType<string>())
             {
                 RedirectStandardInput = true,
                 RedirectStandardOutput = true,
