@@ -61,7 +61,7 @@ namespace Taxi.Droid
                 new string[] { Android.Content.Intent.ActionView },
                 AutoVerify = true,
                 DataScheme = "https",
-                DataHost = "shop.example",
+                DataHost = "delivery.example",
                 DataPathPrefix = "/restaurant",
                 Categories = new string[] { Android.Content.Intent.CategoryDefault, Android.Content.Intent.CategoryBrowsable })]
     [Activity(MainLauncher = true, LaunchMode = LaunchMode.SingleTop, Theme = "@style/MainTheme")]

@@ -75,7 +75,7 @@ namespace Taxi.Views
                 if (deviceInfoProvider?.GetModelName() == "PH-1")
                 {
                     currentResources["NavigationHeaderPadding"] = currentResources["EssentialPhoneNavigationHeaderPadding"];
-                    currentResources["HeaderViewMargin"] = currentResources["EssentialPhoneHeaderViewMArgin"];
+                    currentResources["HeaderViewMargin"] = currentResources["EssentialPhoneHeaderViewMargin"];
                 }
                 else
                 {

@@ -1401,7 +1401,7 @@ namespace Taxi.Presentation.Main
 
             switch (_session.DeepLink)
             {
-                case OrderDeepLink orderDeepLink:
+                case OrderDeepLink orderDeepLink when orderDeepLink.IsValid:
                     ProcessOrderDeepLink(orderDeepLink);
                     break;
                 case PromocodeDeepLink promocodeDeepLink:

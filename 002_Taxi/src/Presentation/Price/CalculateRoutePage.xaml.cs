@@ -1,6 +1,7 @@
 using System;
 using Taxi.Controls.Abstract;
 using Taxi.Helpers;
+using Taxi.Resx;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
@@ -38,6 +39,10 @@ namespace Taxi.Presentation.Price
 
                        case CalculateRouteViewEvent.RemoveAddressPointView e:
                            RemoveAddressView(e.Index);
+                           break;
+
+                       case CalculateRouteViewEvent.ShowAlert e:
+                           TaxiNavigationStack.Instance.DisplayAlertAsync("", e.Message, AppResources.DialogOk);
                            break;
                    }
                });

@@ -510,7 +510,8 @@ namespace Taxi.Presentation.Registration
         {
             // Throws if the key is absent from the application resources, or if the stored value
             // isn't a T.
-            return (T)Application.Current.Resources[key];
+            var value = Application.Current.Resources[key];
+            return value is OnPlatform<T> onPlatform ? onPlatform : (T)value;
         }
 
         /// <summary>
