@@ -746,7 +746,7 @@ namespace Android.Webkit
         }
     }
 
-    // A web view that fetches its page from the network (the server stand-in) and keeps its JavaScript interfaces; no script runs in it.
+    // A web view that fetches its page from the network (the server stand-in) and keeps its JavaScript interfaces; no script runs in it, each one evaluated is shown.
     public class WebView : Android.Views.View
     {
         private static readonly HttpClient Http = new HttpClient(new HttpClientHandler { CookieContainer = new System.Net.CookieContainer() });
