@@ -55,7 +55,7 @@ namespace Taxi.Tests
             var ids = OrderIds("380671110001");
             Assert.Equal(2, ids.Length);
             Assert.Matches($@"Order {ids[0]} for \+380671110001 .*Comfort, .* after 20% off, preliminary for \S+ {time}", log);
-            Assert.Matches(@"makeorder//done///\?.*cartime=" + time + ".*promocode=NORTH20.*conditioner=1.*carclass=2", log);
+            Assert.Matches(@"makeorder//done///\?.*cartime=" + time + ".*promocode=NORTH20.*conditioner=1.*carclass=5", log);
             Assert.Contains($"Order {ids[0]} cancelled", log);
             Assert.Contains($"Cancel order {ids[1]}? It is free while a car is being searched for.", screen);
             Assert.Contains($"Order {ids[1]} cancelled", log);
