@@ -130,7 +130,7 @@ namespace Taxi.Tests
         public void RatingWhatsNewAndTheNoConnectionPopupThatABriefDropDoesNotShow()
         {
             var screen = SignedIn("<int name=\"topRatedRidesAmount\" value=\"2\" />").Run("wait 5", "answer OK", "wait 1", "answer Rate now", "back",
-                "network off", "wait 1", "network on", "wait 4", "network off", "wait 5", "tap +380 44 555 0101", "back", "network on", "wait 5");
+                "network off", "wait 1", "network on", "wait 4", "network off", "wait 5", "tap +380 44 555 0101", "wait 1", "back", "network on", "wait 5");
 
             Assert.Contains("We have updated the app", screen);
             Assert.Contains("If you enjoy the app, please take a moment to rate it.", screen);
