@@ -116,6 +116,8 @@ namespace Taxi.Presentation.Registration
             PhoneCallAuthorizationSelectedCommand = new Command(OnPhoneCallAuthorizationSelected);
             SmsAuthorizationSelectedCommand = new Command(OnSmsAuthorizationSelected);
             TelegramAuthorizationSelectedCommand = new Command(OnTelegramAuthorizationSelected);
+            VerificationCodeCompletedCommand =
+                new Command(() => _messenger.Send(new HideKeyboardMessage((int)FocusFor.VerificationCode)));
         }
 
         public City CurrentCity { get; set; }
@@ -173,6 +175,8 @@ namespace Taxi.Presentation.Registration
         public ICommand TermsAndConditionsCommand { get; }
         public ICommand BackButtonCommand { get; }
         public ICommand SendButtonCommand { get; }
+        public ICommand PhoneNumberCompletedCommand => SendButtonCommand;
+        public ICommand VerificationCodeCompletedCommand { get; }
         public ICommand PhoneCallAuthorizationSelectedCommand { get; }
         public ICommand SmsAuthorizationSelectedCommand { get; }
         public ICommand TelegramAuthorizationSelectedCommand { get; }

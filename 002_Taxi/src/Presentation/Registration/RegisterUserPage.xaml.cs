@@ -233,6 +233,7 @@ namespace Taxi.Presentation.Registration
 
             PhoneNumberEntry = new Entry
             {
+                StyleId = nameof(PhoneNumberEntry),
                 FontSize = 18,
                 HeightRequest = 40,
                 Keyboard = Keyboard.Telephone,
@@ -372,6 +373,7 @@ namespace Taxi.Presentation.Registration
 
             VerificationCodeEntry = new Entry
             {
+                StyleId = nameof(VerificationCodeEntry),
                 HorizontalOptions = LayoutOptions.Center,
                 HorizontalTextAlignment = TextAlignment.Center,
                 WidthRequest = 120,
@@ -435,6 +437,7 @@ namespace Taxi.Presentation.Registration
             // Terms agreement section
             AgreementCheckbox = new Taxi.Controls.CheckBox
             {
+                StyleId = nameof(AgreementCheckbox),
                 HorizontalOptions = LayoutOptions.Center,
                 VerticalOptions = LayoutOptions.Center,
                 BackgroundColor = Color.White,
@@ -509,8 +512,9 @@ namespace Taxi.Presentation.Registration
         private static T AppResource<T>(string key)
         {
             // Throws if the key is absent from the application resources, or if the stored value
-            // isn't a T.
-            return (T)Application.Current.Resources[key];
+            // is neither a T nor an OnPlatform of T.
+            var value = Application.Current.Resources[key];
+            return value is OnPlatform<T> onPlatform ? onPlatform : (T)value;
         }
 
         /// <summary>
