@@ -742,6 +742,8 @@ namespace Android.Webkit
         public virtual void OnReceivedError(WebView view, IWebResourceRequest request, WebResourceError error)
         {
         }
+
+        public virtual bool ShouldOverrideUrlLoading(WebView view, IWebResourceRequest request) => false;
     }
 
     // A web view that fetches its page from the network (the server stand-in) and keeps its JavaScript interfaces; no script runs in it.
@@ -762,6 +764,9 @@ namespace Android.Webkit
         public string Title { get; private set; }
 
         public string PageText { get; private set; }
+
+        // The page's links (text, absolute URL), for the user to follow.
+        public IReadOnlyList<(string Text, string Url)> Links { get; private set; } = Array.Empty<(string, string)>();
 
         public string Error { get; private set; }
 
@@ -830,6 +835,7 @@ namespace Android.Webkit
             var looper = Android.OS.Looper.MainLooper;
             Url = url;
             Title = PageText = Error = null;
+            Links = Array.Empty<(string, string)>();
             IsLoading = true;
             looper.Post(() =>
             {
@@ -853,18 +859,27 @@ namespace Android.Webkit
                 }
                 else
                 {
-                    (Url, Title, PageText) = t.Result;
+                    (Url, Title, PageText, Links) = t.Result;
                 }
 
                 _client.OnPageFinished(this, Url);
             }, 0));
         }
 
-        private static async Task<(string Url, string Title, string Text)> FetchAsync(string url)
+        // The user follows a link of the page: the client may take the navigation over, else the page loads.
+        internal void Follow(string url)
+        {
+            if (!_client.ShouldOverrideUrlLoading(this, new Request(url)))
+            {
+                LoadUrl(url);
+            }
+        }
+
+        private static async Task<(string Url, string Title, string Text, IReadOnlyList<(string, string)> Links)> FetchAsync(string url)
         {
             if (url.StartsWith("about:", StringComparison.OrdinalIgnoreCase))
             {
-                return (url, "", "");
+                return (url, "", "", Array.Empty<(string, string)>());
             }
 
             if (!DeviceSettings.NetworkOn)
@@ -879,7 +894,11 @@ namespace Android.Webkit
             var text = Regex.Replace(body.Success ? body.Groups[1].Value : html, @"<script.*?</script>|<style.*?</style>|<[^>]+>", " ", RegexOptions.Singleline | RegexOptions.IgnoreCase);
             text = System.Net.WebUtility.HtmlDecode(Regex.Replace(text, @"\s+", " ").Trim());
             var status = response.IsSuccessStatusCode ? "" : $" (HTTP {(int)response.StatusCode})";
-            return (response.RequestMessage?.RequestUri?.ToString() ?? url, System.Net.WebUtility.HtmlDecode(title.Trim()) + status, text);
+            var page = response.RequestMessage?.RequestUri ?? new Uri(url);
+            var links = Regex.Matches(html, @"<a\s[^>]*href=""([^""]*)""[^>]*>(.*?)</a>", RegexOptions.Singleline | RegexOptions.IgnoreCase)
+                .Select(m => (System.Net.WebUtility.HtmlDecode(Regex.Replace(m.Groups[2].Value, "<[^>]+>", "").Trim()), new Uri(page, System.Net.WebUtility.HtmlDecode(m.Groups[1].Value)).ToString()))
+                .ToList();
+            return (page.ToString(), System.Net.WebUtility.HtmlDecode(title.Trim()) + status, text, links);
         }
 
         internal bool Exports(string exportName) => FindExport(exportName).Method != null;

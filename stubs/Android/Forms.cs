@@ -1,4 +1,4 @@
-// Stand-in for Xamarin.Forms.Platform.Android: Forms.Init/SetFlags, FormsAppCompatActivity, ViewRenderer and a headless platform whose main thread is the main looper.
+// Stand-in for Xamarin.Forms.Platform.Android: Forms.Init/SetFlags, FormsAppCompatActivity, ViewRenderer, the WebView renderer and a headless platform whose main thread is the main looper.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -16,6 +16,8 @@ using Android.OS;
 using Phone;
 using Xamarin.Forms.Internals;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(Xamarin.Forms.WebView), typeof(Xamarin.Forms.Platform.Android.WebViewRenderer))]
+
 namespace Xamarin.Forms
 {
     [AttributeUsage(AttributeTargets.Assembly, AllowMultiple = true)]
@@ -29,6 +31,7 @@ namespace Xamarin.Forms
     public static class Forms
     {
         private static readonly object DialogSubscriber = new object();
+        private static bool _flagsSet;
 
         public static bool IsInitialized { get; private set; }
 
@@ -36,12 +39,18 @@ namespace Xamarin.Forms
 
         public static void SetFlags(params string[] flags)
         {
+            if (_flagsSet)
+            {
+                return;
+            }
+
             if (IsInitialized)
             {
                 throw new InvalidOperationException("SetFlags must be called before Init");
             }
 
             Device.SetFlags(flags);
+            _flagsSet = true;
         }
 
         public static void Init(Context activity, Bundle bundle)
@@ -170,6 +179,72 @@ namespace Xamarin.Forms.Platform.Android
         }
 
         private void OnPropertyChanged(object sender, PropertyChangedEventArgs e) => OnElementPropertyChanged(sender, e);
+    }
+
+    // The platform's renderer of a Forms WebView: a native web view that loads the element's URL and tells the element of each navigation.
+    public class WebViewRenderer : ViewRenderer<WebView, global::Android.Webkit.WebView>
+    {
+        public WebViewRenderer(Context context) : base(context)
+        {
+        }
+
+        protected override void OnElementChanged(ElementChangedEventArgs<WebView> e)
+        {
+            base.OnElementChanged(e);
+            if (e.NewElement == null)
+            {
+                return;
+            }
+
+            if (Control == null)
+            {
+                var webView = new global::Android.Webkit.WebView(Context);
+                webView.Settings.JavaScriptEnabled = true;
+                webView.SetWebViewClient(new Client(this));
+                SetNativeControl(webView);
+            }
+
+            Load();
+        }
+
+        protected override void OnElementPropertyChanged(object sender, PropertyChangedEventArgs e)
+        {
+            base.OnElementPropertyChanged(sender, e);
+            if (e.PropertyName == WebView.SourceProperty.PropertyName)
+            {
+                Load();
+            }
+        }
+
+        private void Load()
+        {
+            if (Element.Source is UrlWebViewSource source && !string.IsNullOrEmpty(source.Url) && !Navigating(source.Url))
+            {
+                Control.LoadUrl(source.Url);
+            }
+        }
+
+        // Returns whether the element cancelled the navigation.
+        private bool Navigating(string url)
+        {
+            var args = new WebNavigatingEventArgs(WebNavigationEvent.NewPage, new UrlWebViewSource { Url = url }, url);
+            ((IWebViewController)Element).SendNavigating(args);
+            return args.Cancel;
+        }
+
+        private sealed class Client : global::Android.Webkit.WebViewClient
+        {
+            private readonly WebViewRenderer _renderer;
+
+            public Client(WebViewRenderer renderer) => _renderer = renderer;
+
+            public override bool ShouldOverrideUrlLoading(global::Android.Webkit.WebView view, global::Android.Webkit.IWebResourceRequest request) =>
+                _renderer.Element != null && _renderer.Navigating(request.Url.ToString());
+
+            public override void OnPageFinished(global::Android.Webkit.WebView view, string url) =>
+                (_renderer.Element as IWebViewController)?.SendNavigated(new WebNavigatedEventArgs(WebNavigationEvent.NewPage,
+                    new UrlWebViewSource { Url = url }, url, view.Error == null ? WebNavigationResult.Success : WebNavigationResult.Failure));
+        }
     }
 
     public class FormsAppCompatActivity : global::AndroidX.AppCompat.App.AppCompatActivity

@@ -436,7 +436,7 @@ namespace Phone
 
         private void Walk(Element element, List<Item> items, Item owner, bool itemRoot)
         {
-            if (element is VisualElement ve && (!ve.IsVisible || ve.Opacity <= 0))
+            if (element is VisualElement ve && (!ve.IsVisible || ve.Opacity <= 0 || (ve.Width > 0 && ve.X + ve.TranslationX + ve.Width <= 0)))
             {
                 return;
             }
@@ -490,7 +490,7 @@ namespace Phone
                 case ItemsView itemsView:
                     CollectionItems(itemsView, items);
                     return;
-                case WebView web:
+                case WebView web when FormsHost.Current?.RendererOf(web) == null:
                     items.Add(new Item("web", (web.Source as UrlWebViewSource)?.Url ?? "(html)", name, web));
                     return;
             }
@@ -499,6 +499,7 @@ namespace Phone
             {
                 var state = native.IsLoading ? " (loading)" : native.Error != null ? $" (error: {native.Error})" : "";
                 items.Add(new Item("web", native.Url == null ? "(blank)" : $"{native.Url} \"{native.Title}\"{state}", name, visual) { WebView = native });
+                items.AddRange(native.Links.Select(link => new Item("button", link.Text, null, visual, () => native.Follow(link.Url))));
             }
 
             var tap = !itemRoot && element is View view ? Gesture(view) : null;
