@@ -1,4 +1,4 @@
-// Stands in for the taxi backend's web pages: plain HTML saying what each page is and echoing what it was asked for.
+// Stands in for the taxi backend's web pages: plain HTML saying what each page is and echoing what it was asked for; the account page links to the card payment gateway.
 using System.Net;
 
 namespace TaxiServer;
@@ -43,9 +43,10 @@ sealed partial class Backend
             ["oferta"] => ("Public offer", "The terms on which the taxi service carries passengers"),
             _ => (null, null)
         };
+        var link = r.Seg is ["terminals", _] && u != null ? $"<p><a href=\"https://pay.mbnk.example/topup/?phone={u.Phone}\">Top up by card</a></p>" : "";
         return title == null
             ? new(404, Html("Not found", "There is no such page", r), "text/html; charset=utf-8")
-            : new(200, Html(title, text, r), "text/html; charset=utf-8");
+            : new(200, Html(title, text, r, link), "text/html; charset=utf-8");
     }
 
     static string Describe(Order o, string id) =>
@@ -66,8 +67,8 @@ sealed partial class Backend
         return $"Order {id}: {o.Price} + tip {t} paid";
     }
 
-    static string Html(string title, string text, Req r) =>
-        $"<!DOCTYPE html><html><head><meta charset=\"utf-8\"><title>{E(title)}</title></head><body><h1>{E(title)}</h1><p>{E(text)}</p>"
+    static string Html(string title, string text, Req r, string link = "") =>
+        $"<!DOCTYPE html><html><head><meta charset=\"utf-8\"><title>{E(title)}</title></head><body><h1>{E(title)}</h1><p>{E(text)}</p>{link}"
         + $"<p>Asked for {E(r.Host)}{E(r.Path)} with:</p><ul>"
         + string.Concat(r.Query.Select(q => $"<li>{E(q.Key)} = {E(q.Value)}</li>")) + "</ul></body></html>";
 
