@@ -39,7 +39,8 @@ namespace Taxi.Tests
 
         public Dictionary<string, string> Settings { get; } = new Dictionary<string, string> { ["TAXI_GPS"] = "50.4513,30.5199" };
 
-        public string Run(params string[] commands)
+        // A command given as a Func<string> is typed once it returns (e.g. the code the server sent).
+        public string Run(params object[] commands)
         {
             var start = new ProcessStartInfo("dotnet", Path.Combine(AppContext.BaseDirectory, "TaxiDroid.dll"))
             {
@@ -56,8 +57,13 @@ namespace Taxi.Tests
 
             using var app = Process.Start(start);
             var error = app.StandardError.ReadToEndAsync();
-            app.StandardInput.WriteLine(string.Join("\n", commands) + "\nquit");
             var output = app.StandardOutput.ReadToEndAsync();
+            foreach (var command in commands)
+            {
+                app.StandardInput.WriteLine(command is Func<string> later ? later() : command);
+            }
+
+            app.StandardInput.WriteLine("quit");
             Assert.True(app.WaitForExit(120000), "the app did not quit");
             return output.Result + error.Result;
         }
