@@ -451,7 +451,7 @@ namespace Phone
 
         private void Walk(Element element, List<Item> items, Item owner, bool itemRoot)
         {
-            if (element is VisualElement ve && (!ve.IsVisible || ve.Opacity <= 0))
+            if (element is VisualElement ve && (!ve.IsVisible || ve.Opacity <= 0 || (ve.Width > 0 && ve.X + ve.TranslationX + ve.Width <= 0)))
             {
                 return;
             }
@@ -514,6 +514,7 @@ namespace Phone
             {
                 var state = native.IsLoading ? " (loading)" : native.Error != null ? $" (error: {native.Error})" : "";
                 items.Add(new Item("web", native.Url == null ? "(blank)" : $"{native.Url} \"{native.Title}\"{state}", name, visual) { WebView = native });
+                items.AddRange(native.Links.Select(link => new Item("button", link.Text, null, visual, () => native.Follow(link.Url))));
             }
 
             var tap = !itemRoot && element is View view ? Gesture(view) : null;

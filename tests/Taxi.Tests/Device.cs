@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Net.Http;
+using System.Threading;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -40,10 +42,26 @@ namespace Taxi.Tests
 
         public Dictionary<string, string> Settings { get; } = new Dictionary<string, string> { ["TAXI_GPS"] = "50.4513,30.5199" };
 
+        // A session of the seeded user +380501234567 (saved places Home and Work) on the server stand-in, signed in by its phone-call check.
+        public static readonly Lazy<string> Cookie = new Lazy<string>(() =>
+        {
+            using var http = new HttpClient();
+            const string url = "https://taxi-service.example/newclient//";
+            http.GetStringAsync(url + "sendcall/?phone=380501234567").Wait();
+            string cookie;
+            while ((cookie = http.GetStringAsync(url + "checkcall/?phone=380501234567").Result) == "Wrong")
+            {
+                Thread.Sleep(500);
+            }
+
+            return cookie;
+        });
+
         // The link the app is started by, or null for the launcher icon.
         public string Link { get; set; }
 
-        public string Run(params string[] commands)
+        // A command given as a Func<string> is typed once it returns (e.g. the code the server sent).
+        public string Run(params object[] commands)
         {
             var start = new ProcessStartInfo("dotnet", new[] { Path.Combine(AppContext.BaseDirectory, "TaxiDroid.dll"), Link }.OfType<string>())
             {
@@ -60,10 +78,25 @@ namespace Taxi.Tests
 
             using var app = Process.Start(start);
             var error = app.StandardError.ReadToEndAsync();
-            app.StandardInput.WriteLine(string.Join("\n", commands) + "\nquit");
             var output = app.StandardOutput.ReadToEndAsync();
+            foreach (var command in commands)
+            {
+                app.StandardInput.WriteLine(command is Func<string> later ? later() : command);
+            }
+
+            app.StandardInput.WriteLine("quit");
             Assert.True(app.WaitForExit(120000), "the app did not quit");
             return output.Result + error.Result;
+        }
+
+        // A phone on which that user is signed in, with more of the app's stored data.
+        public static Device SignedIn(string data = "")
+        {
+            var device = new Device();
+            Directory.CreateDirectory(Path.Combine(device.Folder, "shared_prefs"));
+            File.WriteAllText(Path.Combine(device.Folder, "shared_prefs", "UserData.xml"),
+                $"<map><string name=\"appCookie\">{Cookie.Value}</string>{data}</map>");
+            return device;
         }
     }
 }

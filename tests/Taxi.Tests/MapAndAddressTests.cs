@@ -1,7 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
-using System.Net.Http;
 using System.Text.RegularExpressions;
 using Taxi.Model;
 using Taxi.Model.ServerModel;
@@ -13,36 +11,12 @@ namespace Taxi.Tests
     [Collection("server")]
     public class MapAndAddressTests
     {
-        // A phone on which the seeded user (saved places Home and Work) signed in by SMS code.
-        private static Device SignedIn()
-        {
-            using var http = new HttpClient();
-            var log = new StringWriter();
-            var console = Console.Out;
-            Console.SetOut(log);
-            try
-            {
-                http.GetStringAsync("https://city1.taxi.example/newclient///?phone=380501234567").Wait();
-            }
-            finally
-            {
-                Console.SetOut(console);
-            }
-
-            var code = Regex.Match(log.ToString(), "\"(\\d{4}) is your").Groups[1].Value;
-            var cookie = http.GetStringAsync("https://city1.taxi.example/newclient//checkcode/?phone=380501234567&code=" + code).Result;
-            var device = new Device();
-            Directory.CreateDirectory(Path.Combine(device.Folder, "shared_prefs"));
-            File.WriteAllText(Path.Combine(device.Folder, "shared_prefs", "UserData.xml"), $"<map><string name=\"appCookie\">{cookie}</string></map>");
-            return device;
-        }
-
         private static string LastMap(string screen) => screen.Substring(screen.LastIndexOf("== WebStartPage ==", StringComparison.Ordinal));
 
         [Fact]
         public void TheMapShowsTheSignedInUsersPinnedPickupBalanceAndBanner()
         {
-            var screen = SignedIn().Run("wait 6", "answer OK", "wait 4");
+            var screen = Device.SignedIn().Run("wait 6", "answer OK", "wait 4");
 
             Assert.Matches("web #LocalWebView: https://city1.taxi.example/root//mainmap/\\?lang=en&platform=android&cookie=[0-9a-f]+&coox=50.4513", screen);
             Assert.Contains("[Balance · 150 ₴]", screen);
@@ -63,7 +37,7 @@ namespace Taxi.Tests
         [Fact]
         public void APickupComesFromTheSavedPlacesOrTheSearchAndANearbyMoveKeepsTheSavedName()
         {
-            var screen = SignedIn().Run("wait 6", "answer OK", "wait 2", "tap StartAddressLabel", "wait 2", "tap Work", "wait 2",
+            var screen = Device.SignedIn().Run("wait 6", "answer OK", "wait 2", "tap StartAddressLabel", "wait 2", "tap Work", "wait 2",
                 "js invokeAction 50.4592;30.5172", "wait 2", "tap StartAddressLabel", "wait 2", "type InputTextField", "done InputTextField",
                 "wait 1", "type InputTextField River", "wait 2", "tap River Road, 12", "wait 3");
 
@@ -78,7 +52,7 @@ namespace Taxi.Tests
         [Fact]
         public void ASavedPlaceIsRenamedAndACancelledPromptChangesNothing()
         {
-            var screen = SignedIn().Run("wait 6", "answer OK", "wait 2", "tap StartAddressLabel", "wait 2", "tap ic_edit", "wait 1", "tap Cancel", "wait 1",
+            var screen = Device.SignedIn().Run("wait 6", "answer OK", "wait 2", "tap StartAddressLabel", "wait 2", "tap ic_edit", "wait 1", "tap Cancel", "wait 1",
                 "tap ic_edit", "type TextEntry Home sweet home", "tap OK", "wait 2", "tap ic_edit", "type TextEntry Home", "tap OK", "wait 2");
 
             Assert.Contains("== PromptPopup ==\n  Address name\n  entry #TextEntry: \"Home\"", screen);

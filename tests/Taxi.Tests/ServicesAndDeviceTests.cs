@@ -1,7 +1,4 @@
 using System;
-using System.IO;
-using System.Net.Http;
-using System.Threading;
 using Taxi.Model;
 using Taxi.Networking;
 using Xunit;
@@ -12,31 +9,6 @@ namespace Taxi.Tests
     public class ServicesAndDeviceTests
     {
         private const string Call = "(Phone opens tel:+380445550101)";
-
-        // A session of +380501234567 on the server stand-in, signed in by its phone-call check.
-        private static readonly Lazy<string> Cookie = new Lazy<string>(() =>
-        {
-            using var http = new HttpClient();
-            const string url = "https://taxi-service.example/newclient//";
-            http.GetStringAsync(url + "sendcall/?phone=380501234567").Wait();
-            string cookie;
-            while ((cookie = http.GetStringAsync(url + "checkcall/?phone=380501234567").Result) == "Wrong")
-            {
-                Thread.Sleep(500);
-            }
-
-            return cookie;
-        });
-
-        // A phone on which that user is signed in, with more of the app's stored data.
-        private static Device SignedIn(string data)
-        {
-            var device = new Device();
-            Directory.CreateDirectory(Path.Combine(device.Folder, "shared_prefs"));
-            File.WriteAllText(Path.Combine(device.Folder, "shared_prefs", "UserData.xml"),
-                $"<map><string name=\"appCookie\">{Cookie.Value}</string>{data}</map>");
-            return device;
-        }
 
         private static int Count(string text, string part) => text.Split(part).Length - 1;
 
@@ -59,7 +31,7 @@ namespace Taxi.Tests
         [Fact]
         public void DeliveryLinkOpensTheShopWhosePageReachesTheAppAndCargoOpensToo()
         {
-            var device = SignedIn("<string name=\"deviceToken\">tok-1</string><boolean name=\"needShowWhatsNew\" value=\"true\" />");
+            var device = Device.SignedIn("<string name=\"deviceToken\">tok-1</string><boolean name=\"needShowWhatsNew\" value=\"true\" />");
             device.Link = "norvodex://delivery?rshow=42";
 
             var screen = device.Run("wait 5", "js getDeviceTokenCSharp", "js getUserPositionCSharp", "wait 1",
@@ -67,22 +39,22 @@ namespace Taxi.Tests
                 "tap CloseButton", "wait 1", "tap Cargo", "wait 2", "js openSystemBrowserCSharp not a url", "tap CloseButton", "wait 1",
                 "open https://delivery.example/restaurant/pizza-place", "tap StartAddressLabel", "back", "wait 2");
 
-            Assert.Contains($"web #WebView: https://city1.taxi.example/delivery//webview/?&platform=android&coox=50.4512&cooy=30.520099999999999&ver=11.0.2&lang=en&rshow=42&cookie={Cookie.Value} \"Food delivery\"", screen);
+            Assert.Contains($"web #WebView: https://city1.taxi.example/delivery//webview/?&platform=android&coox=50.4512&cooy=30.520099999999999&ver=11.0.2&lang=en&rshow=42&cookie={Device.Cookie.Value} \"Food delivery\"", screen);
             Assert.Contains(" runs getDeviceTokenCSharpReturn(\"tok-1\"))", screen);
             Assert.Contains(" runs getDeviceTokenCSharpReturn(50.4513, 30.5199))", screen);
             Assert.Contains("[ic_prev_driver.png] #BackButton", screen);
             Assert.Contains(" runs backbuttonclicked())", screen);
             Assert.True(screen.IndexOf("[Taxi] #CloseButton", screen.IndexOf("> js showBackButtonCSharp yes")) > 0);
             Assert.Contains("(Browser opens https://shop.example/menu)", screen);
-            Assert.Contains($"web #LocalWebView: https://city1.taxi.example/cargo//webview/?lang=en&platform=android&ver=11.0.2&cookie={Cookie.Value}", screen);
+            Assert.Contains($"web #LocalWebView: https://city1.taxi.example/cargo//webview/?lang=en&platform=android&ver=11.0.2&cookie={Device.Cookie.Value}", screen);
             Assert.Contains("No Activity found to handle Intent { act=android.intent.action.VIEW dat=not a url }", screen);
-            Assert.Contains($"&rurl=pizza-place&cookie={Cookie.Value}", screen);
+            Assert.Contains($"&rurl=pizza-place&cookie={Device.Cookie.Value}", screen);
         }
 
         [Fact]
         public void WithoutGpsTheShopGetsTheCityCentreAndAZeroPosition()
         {
-            var device = SignedIn("<boolean name=\"needShowWhatsNew\" value=\"true\" />");
+            var device = Device.SignedIn("<boolean name=\"needShowWhatsNew\" value=\"true\" />");
             device.Settings["TAXI_GPS"] = "off";
 
             var screen = device.Run("wait 5", "answer OK", "tap Food", "wait 2", "js getUserPositionCSharp", "wait 3");
@@ -129,7 +101,7 @@ namespace Taxi.Tests
         [Fact]
         public void RatingWhatsNewAndTheNoConnectionPopupThatABriefDropDoesNotShow()
         {
-            var screen = SignedIn("<int name=\"topRatedRidesAmount\" value=\"2\" />").Run("wait 5", "answer OK", "wait 1", "answer Rate now", "back",
+            var screen = Device.SignedIn("<int name=\"topRatedRidesAmount\" value=\"2\" />").Run("wait 5", "answer OK", "wait 1", "answer Rate now", "back",
                 "network off", "wait 1", "network on", "wait 4", "network off", "wait 5", "tap +380 44 555 0101", "wait 1", "back", "network on", "wait 5");
 
             Assert.Contains("We have updated the app", screen);

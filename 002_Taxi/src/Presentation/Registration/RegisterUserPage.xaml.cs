@@ -437,6 +437,7 @@ namespace Taxi.Presentation.Registration
             // Terms agreement section
             AgreementCheckbox = new Taxi.Controls.CheckBox
             {
+                StyleId = nameof(AgreementCheckbox),
                 HorizontalOptions = LayoutOptions.Center,
                 VerticalOptions = LayoutOptions.Center,
                 BackgroundColor = Color.White,
@@ -511,7 +512,7 @@ namespace Taxi.Presentation.Registration
         private static T AppResource<T>(string key)
         {
             // Throws if the key is absent from the application resources, or if the stored value
-            // isn't a T.
+            // is neither a T nor an OnPlatform of T.
             var value = Application.Current.Resources[key];
             return value is OnPlatform<T> onPlatform ? onPlatform : (T)value;
         }
