@@ -16,7 +16,7 @@ namespace Taxi.Tests
         public void CalculatorPricesARouteWithAStopShowsTariffsAndAlertsWhenThePriceFails()
         {
             var screen = new Device().Run("wait 5", "tap MenuButton", "wait 2", "tap Trip cost", "wait 1",
-                "tap To", "type InputTextField River", "wait 2", "tap River Road, 12", "wait 2", "tap Fares", "wait 1", "tap BackButton",
+                "tap To", "type InputTextField River", "wait 2", "tap River Road, 12", "wait 2", "tap Fares", "wait 1", "tap BackButton", "wait 1",
                 "tap ic_plus", "tap To", "type InputTextField Station", "wait 2", "network off", "tap Station Square, 1", "wait 2",
                 "answer OK", "network on", "tap Order a taxi", "wait 2");
 

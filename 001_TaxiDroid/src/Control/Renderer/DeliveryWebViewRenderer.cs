@@ -18,37 +18,19 @@ namespace Taxi.Droid.Control.Renderer
     /// </summary>
     public class DeliveryWebViewRenderer : HybridWebViewRenderer
     {
-        // Each page function hands its argument to the bridge's export of the same name.
-        private static readonly string Functions = string.Concat(new[]
-        {
-            (DeliveryWebView.GetDeviceTokenFunction, DeliveryWebView.GetDeviceTokenHandlerName),
-            (DeliveryWebView.GetUserPositionFunction, DeliveryWebView.GetUserPositionHandlerName),
-            (DeliveryWebView.ShowBackButtonFunction, DeliveryWebView.ShowBackButtonHandlerName),
-            (DeliveryWebView.OpenSystemBrowserFunction, DeliveryWebView.OpenSystemBrowserHandlerName)
-        }.Select(f => $"{f.Item1} {{ {JavascriptInterfaceName}.{f.Item2}(data); }} "));
-
         public DeliveryWebViewRenderer(Context context) : base(context)
         {
         }
 
         protected override JSBridge CreateBridge() => new DeliveryJSBridge(this);
 
-        protected override void OnElementChanged(ElementChangedEventArgs<HybridWebView> e)
+        protected override (string Function, string Handler)[] PageFunctions => base.PageFunctions.Concat(new[]
         {
-            if (e.OldElement != null)
-            {
-                e.OldElement.LoadingFinished -= OnLoadingFinished;
-            }
-
-            base.OnElementChanged(e);
-
-            if (e.NewElement != null)
-            {
-                e.NewElement.LoadingFinished += OnLoadingFinished;
-            }
-        }
-
-        private void OnLoadingFinished(object sender, WebNavigatedEventArgs e) => Control?.EvaluateJavascript(Functions, null);
+            (DeliveryWebView.GetDeviceTokenFunction, DeliveryWebView.GetDeviceTokenHandlerName),
+            (DeliveryWebView.GetUserPositionFunction, DeliveryWebView.GetUserPositionHandlerName),
+            (DeliveryWebView.ShowBackButtonFunction, DeliveryWebView.ShowBackButtonHandlerName),
+            (DeliveryWebView.OpenSystemBrowserFunction, DeliveryWebView.OpenSystemBrowserHandlerName)
+        }).ToArray();
     }
 
     /// <summary>

@@ -1,3 +1,4 @@
+using System.Linq;
 using Android.Content;
 using Android.Webkit;
 using Java.Interop;
@@ -22,24 +23,8 @@ namespace Taxi.Droid.Control.Renderer
 
         protected override JSBridge CreateBridge() => new WhereToJSBridge(this);
 
-        protected override void OnElementChanged(ElementChangedEventArgs<HybridWebView> e)
-        {
-            if (e.OldElement != null)
-            {
-                e.OldElement.LoadingFinished -= OnLoadingFinished;
-            }
-
-            if (e.NewElement != null)
-            {
-                e.NewElement.LoadingFinished += OnLoadingFinished;
-            }
-
-            base.OnElementChanged(e);
-        }
-
-        // The page's destination function hands its argument to the bridge's export of the same name.
-        private void OnLoadingFinished(object sender, WebNavigatedEventArgs e) => Control.EvaluateJavascript(
-            $"{WhereToWebView.OnFinishAddressSelectedFunction} {{ {JavascriptInterfaceName}.{WhereToWebView.OnFinishAddressSelectedHandlerName}(data); }}", null);
+        protected override (string Function, string Handler)[] PageFunctions => base.PageFunctions.Append(
+            (WhereToWebView.OnFinishAddressSelectedFunction, WhereToWebView.OnFinishAddressSelectedHandlerName)).ToArray();
     }
 
     public class WhereToJSBridge : JSBridge

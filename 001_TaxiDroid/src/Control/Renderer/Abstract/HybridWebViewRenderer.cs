@@ -1,4 +1,5 @@
 using System.ComponentModel;
+using System.Linq;
 using Android.Content;
 using Android.Graphics;
 using Android.Webkit;
@@ -24,6 +25,10 @@ namespace Taxi.Droid.Control.Renderer.Abstract
         }
 
         protected virtual JSBridge CreateBridge() => new JSBridge(this);
+
+        // The page's functions that hand their argument to the bridge's export of the same name.
+        protected virtual (string Function, string Handler)[] PageFunctions =>
+            new[] { (HybridWebView.OpenPayWindowFunction, HybridWebView.OpenPayWindowHandlerName) };
 
         protected override void OnElementChanged(ElementChangedEventArgs<HybridWebView> e)
         {
@@ -101,8 +106,7 @@ namespace Taxi.Droid.Control.Renderer.Abstract
 
             public override void OnPageFinished(WebView view, string url)
             {
-                // The page's pay-window function hands its argument to the bridge's export of the same name.
-                view.EvaluateJavascript($"{HybridWebView.OpenPayWindowFunction} {{ {JavascriptInterfaceName}.{HybridWebView.OpenPayWindowHandlerName}(data); }}", null);
+                view.EvaluateJavascript(string.Concat(_renderer.PageFunctions.Select(f => $"{f.Function} {{ {JavascriptInterfaceName}.{f.Handler}(data); }} ")), null);
                 _renderer.Element?.OnLoadingFinished(Navigated(url, WebNavigationResult.Success));
             }
 
