@@ -66,7 +66,7 @@ namespace Taxi.Tests
         [Fact]
         public void TheServiceIsCalledFromTheHeaderAndFromTheSignInThatCargoNeeds()
         {
-            var screen = new Device().Run("wait 5", "tap header_logo", "back", "tap Cargo", "wait 2", "tap +380 44 555 0101");
+            var screen = new Device().Run("wait 5", "tap header_logo", "wait 1", "back", "tap Cargo", "wait 2", "tap +380 44 555 0101");
 
             Assert.Contains("== RegisterUserPage ==", screen);
             Assert.Equal(2, Count(screen, Call));
