@@ -666,13 +666,9 @@ namespace Phone
 
         public Color GetNamedColor(string name) => Color.Default;
 
+        // With the network off the request fails at the device's NetworkProxy, as the app's own requests do.
         public async Task<Stream> GetStreamAsync(Uri uri, CancellationToken cancellationToken)
         {
-            if (!DeviceSettings.NetworkOn)
-            {
-                throw new HttpRequestException("network is off");
-            }
-
             var response = await Http.GetAsync(uri, cancellationToken).ConfigureAwait(false);
             return response.IsSuccessStatusCode ? await response.Content.ReadAsStreamAsync(cancellationToken).ConfigureAwait(false) : null;
         }

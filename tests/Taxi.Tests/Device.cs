@@ -33,6 +33,33 @@ namespace Taxi.Tests
     }
 
     /// <summary>
+    /// What the server stand-in in this process prints while a test runs (the codes it sends among it).
+    /// </summary>
+    public sealed class ServerLog : IDisposable
+    {
+        private readonly TextWriter _console = Console.Out;
+        private readonly StringWriter _log = new StringWriter();
+        private readonly TextWriter _synchronized;
+
+        public ServerLog()
+        {
+            _synchronized = TextWriter.Synchronized(_log);
+            Console.SetOut(_synchronized);
+        }
+
+        // The synchronized writer locks itself while the server writes.
+        public override string ToString()
+        {
+            lock (_synchronized)
+            {
+                return _log.ToString();
+            }
+        }
+
+        public void Dispose() => Console.SetOut(_console);
+    }
+
+    /// <summary>
     /// A phone on the device stand-in: each Run is a cold start of the app (TaxiDroid) in its own
     /// process, with the device settings given, the screen's commands typed, and what it printed.
     /// </summary>

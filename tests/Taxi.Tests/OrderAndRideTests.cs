@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
 using Xunit;
@@ -9,12 +8,9 @@ namespace Taxi.Tests
     [Collection("server")]
     public sealed class OrderAndRideTests : IDisposable
     {
-        private readonly TextWriter _console = Console.Out;
-        private readonly StringWriter _serverLog = new StringWriter();
+        private readonly ServerLog _serverLog = new ServerLog();
 
-        public OrderAndRideTests() => Console.SetOut(TextWriter.Synchronized(_serverLog));
-
-        public void Dispose() => Console.SetOut(_console);
+        public void Dispose() => _serverLog.Dispose();
 
         // "Order a taxi" without a session: the registration page, confirmed by the server's call.
         private static string[] OrderThroughSignIn(string phone) => new[]

@@ -11,29 +11,12 @@ namespace Taxi.Tests
     public class SignInAndMenuTests : IDisposable
     {
         private const string Phone = "49151234567";
-        private readonly TextWriter _console = Console.Out;
-        private readonly StringWriter _log = new StringWriter();
-        private readonly TextWriter _serverLog;
-
-        public SignInAndMenuTests()
-        {
-            _serverLog = TextWriter.Synchronized(_log);
-            Console.SetOut(_serverLog);
-        }
+        private readonly ServerLog _serverLog = new ServerLog();
 
         // What the server stand-in in this process printed, the codes it sent among it.
-        private string Log
-        {
-            get
-            {
-                lock (_serverLog)
-                {
-                    return _log.ToString();
-                }
-            }
-        }
+        private string Log => _serverLog.ToString();
 
-        public void Dispose() => Console.SetOut(_console);
+        public void Dispose() => _serverLog.Dispose();
 
         [Fact]
         public void SignInBySmsTakesTheRightCodeAfterAWrongOne()
