@@ -387,11 +387,13 @@ namespace Phone
 
         private static Item Find(IEnumerable<Item> items, string query)
         {
-            var list = items.ToList();
+            // A shown menu lies over the page and the menus before it: a touch reaches the top-most one's views first.
             var q = query.Trim().TrimStart('#');
-            return list.FirstOrDefault(i => string.Equals(i.Name, q, StringComparison.OrdinalIgnoreCase))
-                   ?? list.FirstOrDefault(i => string.Equals(i.Label, q, StringComparison.OrdinalIgnoreCase))
-                   ?? list.FirstOrDefault(i => q.Length > 0 && i.Label?.IndexOf(q, StringComparison.OrdinalIgnoreCase) >= 0);
+            return items.GroupBy(i => i.Layer).OrderByDescending(layer => layer.Key).Select(layer => layer.ToList())
+                .Select(list => list.FirstOrDefault(i => string.Equals(i.Name, q, StringComparison.OrdinalIgnoreCase))
+                                ?? list.FirstOrDefault(i => string.Equals(i.Label, q, StringComparison.OrdinalIgnoreCase))
+                                ?? list.FirstOrDefault(i => q.Length > 0 && i.Label?.IndexOf(q, StringComparison.OrdinalIgnoreCase) >= 0))
+                .FirstOrDefault(i => i != null);
         }
 
         private (string Text, List<Item> Items) Capture()
@@ -430,8 +432,13 @@ namespace Phone
                 Walk(page, items, null, false);
                 foreach (var menu in FormsHost.SlideMenus(page).Where(m => FormsHost.IsSlideMenuShown(m) || FormsHost.IsSlideMenuPeeking(m)))
                 {
+                    var first = items.Count;
                     items.Add(new Item("menu", menu.GetType().Name + (FormsHost.IsSlideMenuShown(menu) ? "" : " (collapsed)"), null, menu));
                     Walk(menu, items, null, false);
+                    if (FormsHost.IsSlideMenuShown(menu))
+                    {
+                        items.Skip(first).ToList().ForEach(i => i.Layer = first);
+                    }
                 }
             }
             else if (top != null)
@@ -696,6 +703,8 @@ namespace Phone
             public List<string> Caption { get; } = new List<string>();
 
             public bool Selected { get; set; }
+
+            public int Layer { get; set; }
 
             public Android.Webkit.WebView WebView { get; set; }
 

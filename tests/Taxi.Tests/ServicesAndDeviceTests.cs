@@ -6,19 +6,24 @@ using Xunit;
 namespace Taxi.Tests
 {
     [Collection("server")]
-    public class ServicesAndDeviceTests
+    public sealed class ServicesAndDeviceTests : IDisposable
     {
+        private readonly ServerLog _serverLog = new ServerLog();
+
+        public void Dispose() => _serverLog.Dispose();
+
         private const string Call = "(Phone opens tel:+380445550101)";
 
         private static int Count(string text, string part) => text.Split(part).Length - 1;
 
         [Fact]
-        public void CalculatorPricesARouteWithAStopShowsTariffsAndAlertsWhenThePriceFails()
+        public void CalculatorPricesARouteWithAStopShowsTariffsAlertsWhenThePriceFailsAndOrdersTheRoute()
         {
             var screen = new Device().Run("wait 5", "tap MenuButton", "wait 2", "tap Trip cost", "wait 1",
                 "tap To", "type InputTextField River", "wait 2", "tap River Road, 12", "wait 2", "tap Fares", "wait 1", "tap BackButton", "wait 1",
                 "tap ic_plus", "tap To", "type InputTextField Station", "wait 2", "network off", "tap Station Square, 1", "wait 2",
-                "answer OK", "network on", "tap Order a taxi", "wait 2");
+                "answer OK", "network on", "tap Order a taxi", "wait 2",
+                "type Phone number +380671110013", "tap →", "wait 1", "tap Call", "wait 12");
 
             Assert.Contains("61 ₴", screen);
             Assert.Contains("1.8 km, Standard", screen);
@@ -26,6 +31,7 @@ namespace Taxi.Tests
             Assert.Contains("[Station Square, 1]", screen);
             Assert.Contains("Could not calculate the cost. Please try again.", screen);
             Assert.Contains("== RegisterUserPage ==", screen);
+            Assert.Matches(@"Order \d+ for \+380671110013 in Northbridge: Oak Street, 5 -> Station Square, 1,", _serverLog.ToString());
         }
 
         [Fact]
