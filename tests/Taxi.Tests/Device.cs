@@ -125,5 +125,11 @@ namespace Taxi.Tests
                 $"<map><string name=\"appCookie\">{Cookie.Value}</string>{data}</map>");
             return device;
         }
+
+        // "Order a taxi" without a session: the registration page, confirmed by the server's call.
+        public static string[] OrderThroughSignIn(string phone) => new[]
+        {
+            "tap Order a taxi", "wait 2", "type Phone number " + phone, "tap →", "wait 1", "tap Call", "wait 12", "answer OK", "wait 2"
+        };
     }
 }

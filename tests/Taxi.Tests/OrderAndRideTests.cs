@@ -12,12 +12,6 @@ namespace Taxi.Tests
 
         public void Dispose() => _serverLog.Dispose();
 
-        // "Order a taxi" without a session: the registration page, confirmed by the server's call.
-        private static string[] OrderThroughSignIn(string phone) => new[]
-        {
-            "tap Order a taxi", "wait 2", "type Phone number " + phone, "tap →", "wait 1", "tap Call", "wait 12", "answer OK", "wait 2"
-        };
-
         private string OrderId(string phone) => Regex.Match(_serverLog.ToString(), @"Order (\d+) for \+" + phone.TrimStart('+')).Groups[1].Value;
 
         private string[] OrderIds(string phone) =>
@@ -34,7 +28,7 @@ namespace Taxi.Tests
                     "tap Promo code", "wait 1", "type TextEntry NORTH20", "tap OK", "wait 2", "answer OK",
                     "tap Pickup time", "wait 1", "answer " + time, "wait 1"
                 }
-                .Concat(OrderThroughSignIn("+380671110001"))
+                .Concat(Device.OrderThroughSignIn("+380671110001"))
                 .Concat(new[]
                 {
                     "wait 3", "tap ic_cancel_red", "wait 1", "answer OK", "wait 4",
@@ -62,7 +56,7 @@ namespace Taxi.Tests
         public void TheRideIsFollowedFromSearchToTheDriverWhomTheUserCallsWritesTellsAndSharesWith()
         {
             var screen = new Device().Run(new[] { "wait 6" }
-                .Concat(OrderThroughSignIn("+380671110002"))
+                .Concat(Device.OrderThroughSignIn("+380671110002"))
                 .Concat(new[]
                 {
                     "wait 4", "tap Call", "wait 1", "back", "tap Write a message", "tap Share trip",
@@ -90,7 +84,7 @@ namespace Taxi.Tests
         public void ASecondCarIsOrderedFromThePopupAndCancelledOnTheCardOnlyWithTheTypedYes()
         {
             var screen = new Device().Run(new[] { "wait 6" }
-                .Concat(OrderThroughSignIn("+380671110003"))
+                .Concat(Device.OrderThroughSignIn("+380671110003"))
                 .Concat(new[]
                 {
                     "js showTopNativeButtons true", "wait 1", "tap AddAnotherRideButton", "wait 3",

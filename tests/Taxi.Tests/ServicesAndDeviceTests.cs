@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using Taxi.Model;
 using Taxi.Networking;
 using Xunit;
@@ -19,11 +20,14 @@ namespace Taxi.Tests
         [Fact]
         public void CalculatorPricesARouteWithAStopShowsTariffsAlertsWhenThePriceFailsAndOrdersTheRoute()
         {
-            var screen = new Device().Run("wait 5", "tap MenuButton", "wait 2", "tap Trip cost", "wait 1",
-                "tap To", "type InputTextField River", "wait 2", "tap River Road, 12", "wait 2", "tap Fares", "wait 1", "tap BackButton", "wait 1",
-                "tap ic_plus", "tap To", "type InputTextField Station", "wait 2", "network off", "tap Station Square, 1", "wait 2",
-                "answer OK", "network on", "tap Order a taxi", "wait 2",
-                "type Phone number +380671110013", "tap →", "wait 1", "tap Call", "wait 12");
+            var screen = new Device().Run(new[]
+                {
+                    "wait 5", "tap MenuButton", "wait 2", "tap Trip cost", "wait 1",
+                    "tap To", "type InputTextField River", "wait 2", "tap River Road, 12", "wait 2", "tap Fares", "wait 1", "tap BackButton", "wait 1",
+                    "tap ic_plus", "tap To", "type InputTextField Station", "wait 2", "network off", "tap Station Square, 1", "wait 2",
+                    "answer OK", "network on"
+                }
+                .Concat(Device.OrderThroughSignIn("+380671110013")).ToArray());
 
             Assert.Contains("61 ₴", screen);
             Assert.Contains("1.8 km, Standard", screen);
