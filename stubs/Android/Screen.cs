@@ -433,9 +433,10 @@ namespace Phone
                 foreach (var menu in FormsHost.SlideMenus(page).Where(m => FormsHost.IsSlideMenuShown(m) || FormsHost.IsSlideMenuPeeking(m)))
                 {
                     var first = items.Count;
-                    items.Add(new Item("menu", menu.GetType().Name + (FormsHost.IsSlideMenuShown(menu) ? "" : " (collapsed)"), null, menu));
+                    var shown = FormsHost.IsSlideMenuShown(menu);
+                    items.Add(new Item("menu", menu.GetType().Name + (shown ? "" : " (collapsed)"), null, menu));
                     Walk(menu, items, null, false);
-                    if (FormsHost.IsSlideMenuShown(menu))
+                    if (shown)
                     {
                         items.Skip(first).ToList().ForEach(i => i.Layer = first);
                     }
