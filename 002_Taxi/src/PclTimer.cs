@@ -24,12 +24,13 @@ namespace Taxi
             _action = action;
         }
 
+        /// <summary>
+        /// A loop already running is stopped first, so only the loop started here goes on.
+        /// </summary>
         public void Start()
         {
-            if (_cancellationTokenSource == null)
-            {
-                _cancellationTokenSource = new CancellationTokenSource();
-            }
+            Invalidate();
+            _cancellationTokenSource = new CancellationTokenSource();
 
             OnTimerEvent();
         }
@@ -46,14 +47,15 @@ namespace Taxi
         }
 
         /// <summary>
-        /// Runs the action first, then waits; clearing the running flag ends the loop only after
-        /// the current delay, so one more action call can still happen.
+        /// Runs the action first, then waits; clearing the running flag or cancelling this loop's
+        /// token ends the loop only after the current delay.
         /// </summary>
         private async void OnTimerEvent()
         {
+            var token = _cancellationTokenSource.Token;
             _timerRunning = true;
 
-            while (_timerRunning)
+            while (_timerRunning && !token.IsCancellationRequested)
             {
                 _action();
 
@@ -73,7 +75,7 @@ namespace Taxi
                 !_cancellationTokenSource.IsCancellationRequested)
             {
                 _cancellationTokenSource.Cancel();
-                // The token source is disposed but kept in the field, so a later Start reuses it.
+                // The token source is disposed but kept in the field; a later Start replaces it.
                 _cancellationTokenSource.Dispose();
             }
 

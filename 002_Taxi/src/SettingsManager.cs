@@ -438,7 +438,8 @@ namespace Taxi
             }
             set
             {
-                if (NotificationType == value) return;
+                // Compared with the stored value, since the getter reports a stored NotSet as Push.
+                if ((NotificationType) _userDataManager.NotificationType == value) return;
                 _userDataManager.NotificationType = (int) value;
                 // Choosing NotSet turns SMS off; any other type turns it back on.
                 _userDataManager.NoSms = value == NotificationType.NotSet;
@@ -583,11 +584,12 @@ namespace Taxi
                 query += "&coor=" + Coor;
             }
 
-            // The finish point goes through the same coordinate correction as the start point.
+            // The finish point goes through the same coordinate correction and formatting as the
+            // start point.
             if(FinishPosition != null)
             {
-                query += $"&finx={ValidateCoordinateForArtifact(FinishPosition.Latitude)}";
-                query += $"&finy={ValidateCoordinateForArtifact(FinishPosition.Longitude)}";
+                query += $"&finx={CultureHelper.DoubleToString(ValidateCoordinateForArtifact(FinishPosition.Latitude))}";
+                query += $"&finy={CultureHelper.DoubleToString(ValidateCoordinateForArtifact(FinishPosition.Longitude))}";
             }
 
             if (TimeSelected)

@@ -176,9 +176,10 @@ namespace Taxi
 
         private async Task ShowNoConnectionPage()
         {
+            // Set before the push, so a second check while it runs pushes no second page.
+            _noConnectionPagePresent = true;
             await MainPage.Navigation.PushPopupAsync(
                 new MessagePage(AppResources.NoConnectionMessage), true);
-            _noConnectionPagePresent = true;
         }
 
         private async Task DismissNoConnectionPage()

@@ -1,6 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.Text.RegularExpressions;
+using System.Threading;
+using Plugin.Geolocator;
+using Plugin.Geolocator.Abstractions;
+using Taxi.DeviceFeature;
+using Taxi.Extension;
 using Taxi.Model;
 using Taxi.Model.ServerModel;
 using Taxi.Navigation;
@@ -128,6 +133,30 @@ namespace Taxi.Tests
             Assert.Equal(30.5201, pinned.Position.Longitude);
             Assert.False(new AddressWithPositionModel().ContainsAddress);
             Assert.Null(new AddressWithPositionModel().Position);
+        }
+
+        [Fact]
+        public void OnlyAZeroCoordinateMakesAPositionInvalid()
+        {
+            Assert.True(new Position(0.5, 30.52).IsValid());
+            Assert.False(new Position(0, 30.52).IsValid());
+        }
+
+        [Fact]
+        public void UpdatesStopForACallbackOnceItIsUnsubscribedEvenWhenANewOneSubscribes()
+        {
+            Environment.SetEnvironmentVariable("TAXI_GPS", "50.4513,30.5199");
+            var client = new LocationApiClient(CrossGeolocator.Current);
+            var first = 0;
+            client.SubscribeForUpdates(1, position => Interlocked.Increment(ref first));
+            Thread.Sleep(500);
+            client.UnsubscribeFromUpdates();
+            client.SubscribeForUpdates(1, position => { });
+            var delivered = first;
+            Thread.Sleep(2500);
+            client.UnsubscribeFromUpdates();
+
+            Assert.Equal(delivered, first);
         }
     }
 }

@@ -26,6 +26,7 @@ namespace Taxi.Tests
                     "wait 6", "tap Comfort", "tap Air conditioning",
                     "tap Promo code", "wait 1", "type TextEntry SPRING99", "tap OK", "wait 2", "answer OK",
                     "tap Promo code", "wait 1", "type TextEntry NORTH20", "tap OK", "wait 2", "answer OK",
+                    "tap Promo code", "wait 1", "tap Promo code", "wait 1", "type TextEntry NORTH20", "tap OK", "wait 2", "answer OK",
                     "tap Pickup time", "wait 1", "answer " + time, "wait 1"
                 }
                 .Concat(Device.OrderThroughSignIn("+380671110001"))
@@ -37,7 +38,9 @@ namespace Taxi.Tests
                 }).ToArray());
 
             Assert.Contains("Promo code SPRING99 does not exist", screen);
-            Assert.Contains("- Promo code: NORTH20", screen);
+            Assert.Contains("- Promo code · NORTH20", screen);
+            var promoTaps = Regex.Matches(screen, "> tap Promo code\n").Select(m => m.Index).ToArray();
+            Assert.Contains("- Promo code\n", screen.Substring(promoTaps[2], promoTaps[3] - promoTaps[2]));
             Assert.Contains("- Pickup time: " + time, screen);
             Assert.Contains("== RegisterUserPage", screen);
             Assert.Contains($"Taxi at {time} from Oak Street, 5", screen);
@@ -105,6 +108,24 @@ namespace Taxi.Tests
             Assert.Single(Regex.Matches(log, $@"taxiorder/{ids[1]}/cancelapi/\S*action=cancel"));
             Assert.Contains($"Order {ids[1]} cancelled", log);
             Assert.DoesNotContain($"Order {ids[0]} cancelled", log);
+        }
+
+        [Fact]
+        public void ASecondCarStartsAtTheSavedPlaceChosenOnTheMapAndStaysActiveWhileTheFirstIsReviewed()
+        {
+            var screen = new Device().Run("wait 6", "tap MenuButton", "wait 2", "tap Enter phone number", "wait 2",
+                "type PhoneNumberEntry +380503330003", "done PhoneNumberEntry", "tap Call", "wait 14", "answer OK", "wait 2",
+                "tap StartAddressLabel", "wait 2", "tap Work", "wait 3", "tap Order a taxi", "wait 5", "js showTopNativeButtons true", "wait 1",
+                "tap AddAnotherRideButton", "wait 14", "tap Order another taxi", "wait 17", "tap >", "wait 2");
+
+            var popup = screen.Substring(screen.IndexOf("== AddCarPopup ==", StringComparison.Ordinal));
+            Assert.StartsWith("== AddCarPopup ==\n  web #LocalWebView: https://city1.taxi.example/root//mainmap/?lang=en&cookie=", popup);
+            Assert.DoesNotContain("[Oak Street, 5] #StartAddressLabel", popup.Substring(0, popup.IndexOf("> tap Order another taxi", StringComparison.Ordinal)));
+            Assert.Equal(2, Regex.Matches(_serverLog.ToString(), @"Order \d+ for \+380503330003 in Northbridge: Work ->").Count);
+            Assert.Contains("Rate this trip", screen.Substring(0, screen.LastIndexOf("> tap >", StringComparison.Ordinal)));
+            var second = screen.Substring(screen.LastIndexOf("> tap >", StringComparison.Ordinal));
+            Assert.Contains("[Call]", second);
+            Assert.DoesNotContain("Rate this trip", second);
         }
 
         [Theory]

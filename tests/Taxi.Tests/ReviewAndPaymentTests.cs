@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using Taxi.Model;
@@ -89,13 +90,15 @@ namespace Taxi.Tests
             File.WriteAllBytes(Path.Combine(gallery, "car_seat.png"), new byte[] { 0x89, 0x50, 0x4E, 0x47, 2 });
             var device = new Device();
             device.Settings["TAXI_GALLERY"] = gallery;
+            using var log = new ServerLog();
             var screen = device.Run("wait 8", "tap ic_menu", "wait 2", "tap Feedback", "wait 2", "tap Add photo", "wait 1", "tap Add photo", "wait 1",
-                "tap Send", "wait 1", "type FeedbackEditor Please add a child seat option.", "tap Send", "wait 4");
+                "tap Send", "wait 1", "type FeedbackEditor Please add a child seat & a booster.", "tap Send", "wait 4");
 
             Assert.Contains("- receipt.png", screen);
             Assert.Contains("- car_seat.png", screen);
-            Assert.DoesNotContain("Thank you for your feedback!", After(screen, "tap Send", "type FeedbackEditor Please add a child seat option."));
-            Assert.Contains("[Thank you for your feedback!]", After(screen, "type FeedbackEditor Please add a child seat option."));
+            Assert.DoesNotContain("Thank you for your feedback!", After(screen, "tap Send", "type FeedbackEditor Please add a child seat & a booster."));
+            Assert.Contains("[Thank you for your feedback!]", After(screen, "type FeedbackEditor Please add a child seat & a booster."));
+            Assert.Contains(": \"Please add a child seat & a booster.\"; photos: ", log.ToString());
 
             device = new Device();
             device.Settings["TAXI_GALLERY"] = gallery;
@@ -121,6 +124,16 @@ namespace Taxi.Tests
             }));
 
             Assert.False(new ReceiptInfo("4\r\n3.5\r\n250\r\n1\r\nOak Street, 5\r\n").IsNotPaid);
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("uk-UA");
+            try
+            {
+                Assert.Equal(new[] { 4, 9, 21 }, new ReceiptInfo("4\r\n3.5\r\n60.5\r\n0\r\nOak Street, 5\r\n").Tips);
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
             Assert.Null(new ReceiptInfo("4\r\n3.5\r\n-\r\n0\r\nOak Street, 5\r\n").Tips);
             Assert.Throws<IndexOutOfRangeException>(() => new ReceiptInfo("4\r\n3.5\r\n250\r\n0"));
         }

@@ -25,7 +25,7 @@ namespace Taxi.Tests
                     "wait 5", "tap MenuButton", "wait 2", "tap Trip cost", "wait 1",
                     "tap To", "type InputTextField River", "wait 2", "tap River Road, 12", "wait 2", "tap Fares", "wait 1", "tap BackButton", "wait 1",
                     "tap ic_plus", "tap To", "type InputTextField Station", "wait 2", "network off", "tap Station Square, 1", "wait 2",
-                    "answer OK", "network on"
+                    "answer OK", "network on", "tap ic_plus"
                 }
                 .Concat(Device.OrderThroughSignIn("+380671110013")).ToArray());
 
@@ -51,7 +51,7 @@ namespace Taxi.Tests
 
             Assert.Contains($"web #WebView: https://city1.taxi.example/delivery//webview/?&platform=android&coox=50.4512&cooy=30.520099999999999&ver=11.0.2&lang=en&rshow=42&cookie={Device.Cookie.Value} \"Food delivery\"", screen);
             Assert.Contains(" runs getDeviceTokenCSharpReturn(\"tok-1\"))", screen);
-            Assert.Contains(" runs getDeviceTokenCSharpReturn(50.4513, 30.5199))", screen);
+            Assert.Contains(" runs getUserPositionCSharpReturn(50.4513, 30.5199))", screen);
             Assert.Contains("[ic_prev_driver.png] #BackButton", screen);
             Assert.Contains(" runs backbuttonclicked())", screen);
             Assert.True(screen.IndexOf("[Taxi] #CloseButton", screen.IndexOf("> js showBackButtonCSharp yes")) > 0);
@@ -70,7 +70,7 @@ namespace Taxi.Tests
             var screen = device.Run("wait 5", "answer OK", "tap Food", "wait 2", "js getUserPositionCSharp", "wait 3");
 
             Assert.Contains("delivery//webview/?&platform=android&coox=50.450099999999999&cooy=30.523399999999999&", screen);
-            Assert.Contains(" runs getDeviceTokenCSharpReturn(0.0, 0.0))", screen);
+            Assert.Contains(" runs getUserPositionCSharpReturn(0.0, 0.0))", screen);
         }
 
         [Fact]
@@ -80,6 +80,20 @@ namespace Taxi.Tests
 
             Assert.Contains("== RegisterUserPage ==", screen);
             Assert.Equal(2, Count(screen, Call));
+        }
+
+        [Fact]
+        public void AStartWithoutNetworkCallsTheNumberItShowsNotTheCityChosenBefore()
+        {
+            var device = new Device();
+            device.Settings["TAXI_GPS"] = "off";
+            device.Run("wait 5", "answer OK", "wait 1", "tap Northbridge", "wait 2", "tap Westhaven", "wait 3");
+            device.Settings["TAXI_NETWORK"] = "off";
+
+            var screen = device.Run("wait 6", "tap +380 44 555 0101", "wait 2");
+
+            Assert.Contains("== MessagePage ==", screen);
+            Assert.Contains(Call, screen);
         }
 
         [Fact]

@@ -111,15 +111,15 @@ namespace Taxi.Tests
         {
             var screen = new Device().Run(SignedIn("tap MenuButton", "wait 2", "tap Preferences", "wait 2",
                 "tap Don't call me", "tap Quiet ride", "tap Working seat belts", "tap Radio", "wait 3", "tap City Rock", "wait 1",
-                "tap BackButton", "wait 2", "tap Notifications", "wait 2", "tap SMS", "tap Telegram", "wait 2",
+                "tap BackButton", "wait 2", "tap Notifications", "wait 2", "tap SMS", "tap None", "tap Push notification", "tap Telegram", "wait 2",
                 "answer Open Telegram", "wait 1", "back", "wait 3", "answer OK", "tap BackButton", "wait 2", "tap ×", "wait 1",
                 "tap FinishAddressContainer", "wait 3"));
 
             Assert.Contains($"+{Phone} saved the profile: radio station 12", Log);
-            Assert.Contains("- Radio · City Rock\n  - Notifications · SMS", screen);
+            Assert.Contains("- Radio · City Rock\n  - Notifications · Push notification", screen);
             Assert.Contains("(Browser opens https://t.me/example_ride_bot/)", screen);
             Assert.Contains("Telegram notifications are not confirmed", screen);
-            Assert.Matches(@"web #LocalWebView: https://city1\.taxi\.example/root//enterfinish/\?.*&dontcall=1&dontspeak=1&.*&english=0&deaf=0&.*&nosms=0&seatbelt=1&.*&radio=12&smstype=2 ", screen);
+            Assert.Matches(@"web #LocalWebView: https://city1\.taxi\.example/root//enterfinish/\?.*&dontcall=1&dontspeak=1&.*&english=0&deaf=0&.*&nosms=0&seatbelt=1&.*&radio=12&smstype=1 ", screen);
         }
 
         [Fact]
@@ -128,13 +128,15 @@ namespace Taxi.Tests
             var device = new Device();
             var screen = device.Run(SignedIn("tap MenuButton", "wait 2", "tap Preferences", "wait 2", "tap Language", "wait 2",
                 "tap Українська", "wait 6", "tap MenuButton", "wait 2"));
-            var next = device.Run("wait 7");
+            var next = device.Run("wait 7", "tap FinishAddressContainer", "wait 2", "js onFinishAddressSelectedCSharp 50.459;30.517;Market Street, 7", "wait 4",
+                "tap FinishAddressContainer", "wait 3");
 
             Assert.Contains("[Куди їдемо?] #FinishAddressContainer", After(screen, "tap Українська"));
             Assert.Contains("  Налаштування\n  [×]\n  - Побажання", screen);
             Assert.Matches(@"GET https://taxi-service\.example/root//cities/\?lang=uk", Log);
             Assert.Contains("web #LocalWebView: https://city1.taxi.example/root//mainmap/?lang=uk", next);
             Assert.Contains("[Куди їдемо?] #FinishAddressContainer", next);
+            Assert.Contains("&finx=50.459000000000003&finy=30.516999999999999&", next);
         }
 
         private static string After(string screen, string command) =>

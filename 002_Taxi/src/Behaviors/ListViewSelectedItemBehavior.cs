@@ -97,9 +97,10 @@ namespace Taxi.Behaviors
             }
 
             // The converter receives the whole SelectedItemChangedEventArgs, not the item, with
-            // object as the target type and a null parameter and culture. ItemSelected also fires
-            // when the selection is cleared, so the args may hold a null item.
-            var parameter = Converter.Convert(e, typeof(object), null, null);
+            // object as the target type and a null parameter and culture; without a converter the
+            // args themselves are passed. ItemSelected also fires when the selection is cleared, so
+            // the args may hold a null item.
+            var parameter = Converter != null ? Converter.Convert(e, typeof(object), null, null) : e;
 
             // Command runs only when CanExecute accepts the converted value; otherwise the
             // selection is silently ignored.

@@ -96,7 +96,7 @@ namespace Taxi.Controls
 
             // The base width is captured here, before the binding replaces WidthRequest, so later
             // widths always grow from the original size.
-            this.SetBinding(VisualElement.WidthRequestProperty, new Binding(nameof(Text), BindingMode.TwoWay, source: this, converter: new BadgeWidthConverter(WidthRequest)));
+            this.SetBinding(VisualElement.WidthRequestProperty, new Binding(nameof(Text), BindingMode.OneWay, source: this, converter: new BadgeWidthConverter(WidthRequest)));
             this.SetBinding(VisualElement.IsVisibleProperty, new Binding(nameof(Text), BindingMode.TwoWay, source: this, converter: Converters.StringNotNullOrEmptyBoolConverter.Instance));
 
             // Set last so the box binding made above picks up red as the starting colour.

@@ -142,14 +142,14 @@ namespace Taxi.Controls
 
         /// <summary>
         /// The event is raised before the command runs, so subscribers see the click first. The
-        /// click arguments are passed as the command parameter. CanExecute is never checked, so a
-        /// bound command runs even when it reports it cannot.
+        /// click arguments are passed as the command parameter, and the command runs only when it
+        /// reports it can.
         /// </summary>
         void OnButtonClicked(object sender, EventArgs args)
         {
             ButtonClicked?.Invoke(sender, args);
             // Calling with no command bound does nothing here.
-            ButtonCommand?.Execute(args);
+            if (ButtonCommand?.CanExecute(args) == true) ButtonCommand.Execute(args);
         }
 
         #endregion Events

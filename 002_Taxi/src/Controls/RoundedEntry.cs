@@ -12,13 +12,16 @@ namespace Taxi.Controls
     public class RoundedEntry : ContentView
     {
         /// <summary>
-        /// Two-way by default; the property name is taken from the Placeholder expression.
+        /// Two-way by default; the property name is taken from the Placeholder expression. A value
+        /// set through a binding or style reaches the inner entry as well.
         /// </summary>
         public static readonly BindableProperty PlaceholderProperty =
-            BindableProperty.Create<RoundedEntry, string>(rentry => rentry.Placeholder, defaultValue: null, defaultBindingMode: BindingMode.TwoWay);
+            BindableProperty.Create<RoundedEntry, string>(rentry => rentry.Placeholder, defaultValue: null, defaultBindingMode: BindingMode.TwoWay,
+                propertyChanged: (bindable, oldValue, newValue) => ((RoundedEntry)bindable)._entry.Placeholder = newValue);
 
         public static readonly BindableProperty TextProperty =
-            BindableProperty.Create<RoundedEntry, string>(rentry => rentry.Text, defaultValue: null, defaultBindingMode: BindingMode.TwoWay);
+            BindableProperty.Create<RoundedEntry, string>(rentry => rentry.Text, defaultValue: null, defaultBindingMode: BindingMode.TwoWay,
+                propertyChanged: (bindable, oldValue, newValue) => ((RoundedEntry)bindable)._entry.Text = newValue);
 
         private readonly Entry _entry;
         private readonly ContentView _entryContrainer;
@@ -64,6 +67,8 @@ namespace Taxi.Controls
                 Constraint.RelativeToParent(arg => arg.Height));
 
             _entry = new Entry();
+            // Typed text is stored as well, so a two-way binding gets it back.
+            _entry.TextChanged += (sender, args) => SetValue(TextProperty, args.NewTextValue);
             _entryContrainer.Content = _entry;
 
             Content = layout;
@@ -144,8 +149,7 @@ namespace Taxi.Controls
                 if(string.Equals(Text, value, StringComparison.Ordinal))
                     return;
 
-                // The getter reads TextProperty, not the inner entry, so text typed by the user
-                // arrives through TextChanged instead.
+                // The getter reads TextProperty, which TextChanged keeps up with typed text.
                 SetValue(TextProperty, value);
                 _entry.Text = value;
                 OnPropertyChanged(nameof(Text));

@@ -140,8 +140,8 @@ namespace Taxi.Controls
                 _backgroundImage = value;
                 OnPropertyChanged();
                 // A null value is stored but does not clear the view, so the previously shown
-                // image stays.
-                if (_backgroundImage != null) BackgroundImageView.Source = _backgroundImage;
+                // image stays; a selected button keeps showing its selected image.
+                if (_backgroundImage != null && !Selected) BackgroundImageView.Source = _backgroundImage;
             }
         }
 

@@ -123,24 +123,31 @@ namespace Taxi.DataAccess
 
         /// <summary>
         /// Changing city also selects that city's first car type, or null if it has none. The id
-        /// must exist in Cities, because First throws otherwise. Reselecting the current city keeps
-        /// the car type.
+        /// must exist in Cities, because First throws otherwise, and the task then fails with that
+        /// exception. Reselecting the current city keeps the car type.
         /// </summary>
         public Task<bool> SelectCity(int id)
         {
             var tcs = new TaskCompletionSource<bool>();
             Task.Run(() =>
             {
-                var cities = Cities;
-
-                if (SelectedCity?.Id != id)
+                try
                 {
-                    var newCity = cities.First(city => city.Id == id);
-                    SelectedCity = newCity;
-                    SelectedCarType = newCity.CarTypes.FirstOrDefault();
-                }
+                    var cities = Cities;
 
-                tcs.SetResult(true);
+                    if (SelectedCity?.Id != id)
+                    {
+                        var newCity = cities.First(city => city.Id == id);
+                        SelectedCity = newCity;
+                        SelectedCarType = newCity.CarTypes.FirstOrDefault();
+                    }
+
+                    tcs.SetResult(true);
+                }
+                catch (Exception e)
+                {
+                    tcs.SetException(e);
+                }
             });
 
             return tcs.Task;
@@ -272,8 +279,8 @@ namespace Taxi.DataAccess
             // Resolved within the selected city's car types, so it is null when there is no
             // selected city or the id is not in it.
             get => SelectedCity?.CarTypes.FirstOrDefault(carType => carType.Id == SelectedCarTypeId);
-            // Persists only the Id, like SelectedCity.
-            set => _dataStorage.SaveItem(value.Id, Keys.SelectedCarTypeId);
+            // Persists only the Id, like SelectedCity; null (a city without car types) stores 0.
+            set => _dataStorage.SaveItem(value?.Id ?? 0, Keys.SelectedCarTypeId);
         }
 
         /// <summary>

@@ -23,16 +23,16 @@ namespace Taxi.DeviceFeature
         }
 
         /// <summary>
-        /// Each call creates a new token source and loop. UnsubscribeFromUpdates cancels only the
-        /// latest one.
+        /// Each call creates a new token source and loop, which reads only its own token.
+        /// UnsubscribeFromUpdates cancels only the latest one.
         /// </summary>
         public void SubscribeForUpdates(int nofifyEachSeconds, Action<Position> positionUpdated)
         {
-            _cts = new CancellationTokenSource();
+            var cts = _cts = new CancellationTokenSource();
 
             Task.Run(async () =>
             {
-                while (!_cts.Token.IsCancellationRequested)
+                while (!cts.Token.IsCancellationRequested)
                 {
                     if (IsGeolocationEnabled())
                     {
@@ -51,7 +51,7 @@ namespace Taxi.DeviceFeature
                             try
                             {
                                 var location = await _geolocator
-                                    .GetPositionAsync(TimeSpan.FromSeconds(3), _cts?.Token)
+                                    .GetPositionAsync(TimeSpan.FromSeconds(3), cts.Token)
                                     .ConfigureAwait(false);
 
                                 if (location != null)
@@ -87,7 +87,7 @@ namespace Taxi.DeviceFeature
                     try
                     {
                         await Task
-                            .Delay(TimeSpan.FromSeconds(nofifyEachSeconds), _cts.Token)
+                            .Delay(TimeSpan.FromSeconds(nofifyEachSeconds), cts.Token)
                             .ConfigureAwait(false);
                     }
                     catch (TaskCanceledException)

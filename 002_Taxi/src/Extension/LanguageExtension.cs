@@ -39,8 +39,8 @@ namespace Taxi.Extension
 
         public static Language FromLocale(this string locale)
         {
-            // Matches case-sensitively on the part before the first '-'. Only en, ru, uk and fr
-            // are recognised; every other code, az included, gives Unknown.
+            // Matches case-sensitively on the part before the first '-'. Only en, ru, uk, az and fr
+            // are recognised; every other code gives Unknown.
             switch (locale.Split('-').First())
             {
                 case Constants.LangCodeEn:
@@ -51,6 +51,9 @@ namespace Taxi.Extension
 
                 case Constants.LangCodeUk:
                     return Language.Ukrainian;
+
+                case Constants.LangCodeAz:
+                    return Language.Azerbaijani;
 
                 case Constants.LangCodeFr:
                     return Language.French;

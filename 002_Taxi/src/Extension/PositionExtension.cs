@@ -6,9 +6,9 @@ namespace Taxi.Extension
     {
         public static bool IsValid(this Position position)
         {
-            // The int cast truncates, so latitude 0.9 becomes 0 and that position counts as
-            // invalid.
-            return (int)position.Latitude != 0 && (int)position.Longitude != 0;
+            // Only an exact zero counts as invalid, so a fix within one degree of the equator or
+            // prime meridian stays valid.
+            return position.Latitude != 0 && position.Longitude != 0;
         }
     }
 }

@@ -28,7 +28,7 @@ namespace Taxi.Helpers
 
         public static string ReturnDeviceToken(string deviceToken) => "getDeviceTokenCSharpReturn(\"" + deviceToken + "\")";
 
-        public static string ReturnUserPosition(string lat, string lng) => "getDeviceTokenCSharpReturn(" + lat + ", " + lng + ")";
+        public static string ReturnUserPosition(string lat, string lng) => "getUserPositionCSharpReturn(" + lat + ", " + lng + ")";
 
         public static string ShowChatV2() => @"showchat2()";
 

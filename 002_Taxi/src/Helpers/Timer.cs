@@ -11,10 +11,9 @@ namespace Taxi.Helpers
         private readonly Action _callback;
 
         /// <summary>
-        /// This field is static and shared by all instances. Stop on any one ends every timer
-        /// started since the last Stop or construction.
+        /// Each timer has its own source, so Stop ends only the ticks this timer started.
         /// </summary>
-        private static CancellationTokenSource _cancellationTokenSource;
+        private CancellationTokenSource _cancellationTokenSource;
 
         public Timer(TimeSpan timeSpan, Action callback)
         {

@@ -90,9 +90,10 @@ namespace Taxi.Model
             IsNotPaid = lines[3] == "0";
             StartAddress = lines[4];
             EndAddress = lines[5];
-            // Tips are built only when the price parses as a number; otherwise Tips stays null and
-            // SelectTip would throw on Tips.Count.
-            if (double.TryParse(Price, out double price))
+            // Tips are built only when the price parses as a number, read with the server's '.'
+            // decimals whatever the device culture; otherwise Tips stays null and SelectTip would
+            // throw on Tips.Count.
+            if (double.TryParse(Price, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out double price))
             {
                 InitTips(price);
             }

@@ -16,7 +16,8 @@ namespace Taxi.Networking
 
         public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)
         {
-            switch (reader.Value.ToString().ToLower().Trim())
+            // A null token has no value and goes to the default serializer below.
+            switch (reader.Value?.ToString().ToLower().Trim())
             {
                 case "true":
                 case "yes":

@@ -457,8 +457,9 @@ namespace Taxi.Networking
             }
 
             // Regex.Escape backslash-escapes regex metacharacters and whitespace, so "a.b" is sent
-            // as "a\.b". The text must not be null, because Regex.Escape throws on null.
-            query += $"&text={Regex.Escape(text)}";
+            // as "a\.b", and the result is URL-encoded so '&' or '#' stay in the text. The text
+            // must not be null, because Regex.Escape throws on null.
+            query += $"&text={Uri.EscapeDataString(Regex.Escape(text))}";
             query += $"&lang={UiUtilities.GetDeviceLanguageCode()}";
             query += $"&version={version}";
             uriBuilder.Query = query;

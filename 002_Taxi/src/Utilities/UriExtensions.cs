@@ -18,8 +18,8 @@ namespace Taxi.Utilities
             var paramaters = new Dictionary<string, string>();
             while (match.Success)
             {
-                // A repeated key makes Add throw.
-                paramaters.Add(match.Groups[1].Value, match.Groups[2].Value);
+                // A repeated key keeps its last value.
+                paramaters[match.Groups[1].Value] = match.Groups[2].Value;
                 match = match.NextMatch();
             }
             return paramaters;

@@ -136,6 +136,10 @@ namespace Taxi.ViewModels
             if (_session.FavoriteAddress != null)
             {
                 ShowFindLocationButton = true;
+                // The saved place chosen on the map page is the pickup, so the polling's automatic
+                // location lookup leaves it in place.
+                UserEditedAddress = true;
+                OnSelectedUserPointChanged(_session.FavoriteAddress);
                 MoveMapToPosition(_session.FavoriteAddress.PointPosition());
             }
 
@@ -227,6 +231,9 @@ namespace Taxi.ViewModels
             {
                 _navigator.DisplayAlert("", AppResources.cant_connect_to_server, AppResources.DialogOk);
                 CanMakeOrder = true;
+                // The refresh loop was stopped for the order; it resumes as after a sleep.
+                _cts = new CancellationTokenSource();
+                await OnTimerActionAsync();
             }
         }
 
@@ -277,7 +284,7 @@ namespace Taxi.ViewModels
         {
             get
             {
-                var uri = "http://" + _session.Domain + "/root//mainmap/?lang=" + UiUtilities.GetDeviceLanguageCode();
+                var uri = "https://" + _session.Domain + "/root//mainmap/?lang=" + UiUtilities.GetDeviceLanguageCode();
 
 
                 if (UserDataManager.Instance.IsRegistered)
@@ -481,9 +488,11 @@ namespace Taxi.ViewModels
 
         private async Task GetAllInformationAndUpdateUi()
         {
-            while (!_cts.IsCancellationRequested)
+            // The loop keeps the token it started with, so a resume's new source starts its own.
+            var token = _cts.Token;
+            while (!token.IsCancellationRequested)
             {
-                var getCarTimeTask = GetCarTimeAndUpdateUiAsync(_cts.Token);
+                var getCarTimeTask = GetCarTimeAndUpdateUiAsync(token);
 
                 if (!UserEditedAddress)
                 {
@@ -496,7 +505,7 @@ namespace Taxi.ViewModels
                     {
                         await getCarTimeTask;
                         AutoUpdateCity();
-                    }, _cts.Token);
+                    }, token);
                 }
                 catch (TaskCanceledException ex)
                 {
@@ -504,7 +513,7 @@ namespace Taxi.ViewModels
 
                 try
                 {
-                    await Task.Delay(TimeSpan.FromSeconds(3), _cts.Token);
+                    await Task.Delay(TimeSpan.FromSeconds(3), token);
                 }
                 catch (TaskCanceledException ex)
                 {

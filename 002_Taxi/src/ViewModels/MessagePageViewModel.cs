@@ -50,6 +50,7 @@ namespace Taxi.ViewModels
         }
 
         private string _servicePhoneNumber;
+        private Model.City _shownCity;
 
         public string ServicePhoneNumber
         {
@@ -115,14 +116,14 @@ namespace Taxi.ViewModels
             }
 
             ServicePhoneNumber = city.Phone;
+            _shownCity = city;
             IsCitySet = true;
         }
 
-        private static async void CallService()
+        private void CallService()
         {
-            // Dials the stored selected city, which can differ from the city whose number is shown
-            // when the session city is unset.
-            var city = await Core.Singletone<UserDataManager>.Instance.GetSelectedCity();
+            // Dials the city whose number is shown.
+            var city = _shownCity;
             if (city == null)
             {
                 return;

@@ -38,7 +38,11 @@ namespace Taxi.Views
             _messenger.Value.Subscribe<FeedbackSentMessage>(this, (sender, message) =>
             {
                 // A send raises the closed event with IsFeedbackSent set, separately from the
-                // close button.
+                // close button, under the same once-per-page guard.
+                if (!_canNavigateBack)
+                    return;
+
+                _canNavigateBack = false;
                 LeaveFeedbackPageClosed?.Invoke(this, new FeedbackPageClosedArgs { IsFeedbackSent = true });
             });
         }

@@ -135,9 +135,9 @@ namespace Taxi.Model.ServerModel
                 hashCode = hashCode * -1521134295 + EqualityComparer<string>.Default.GetHashCode(PreorderId);
                 hashCode = hashCode * -1521134295 + EqualityComparer<string>.Default.GetHashCode(PreorderMessage);
                 hashCode = hashCode * -1521134295 + EqualityComparer<string>.Default.GetHashCode(AttachedCardLastDigits);
-                // The list is hashed by reference while Equals compares its elements, so equal
-                // users can have different hash codes.
-                hashCode = hashCode * -1521134295 + EqualityComparer<IList<OrderInfo>>.Default.GetHashCode(Orders);
+                // Equals compares the list's elements, so only its length is hashed; equal users
+                // get equal hash codes.
+                hashCode = hashCode * -1521134295 + (Orders?.Count ?? -1).GetHashCode();
                 hashCode = hashCode * -1521134295 + HasTelegram.GetHashCode();
                 hashCode = hashCode * -1521134295 + CorpClientStatus.GetHashCode();
                 hashCode = hashCode * -1521134295 + EqualityComparer<string>.Default.GetHashCode(PhoneNumber);

@@ -113,7 +113,7 @@ namespace Taxi.Presentation.Address
             }
             catch (Exception e)
             {
-                // ignored  
+                await _navigator.DisplayAlertAsync("", AppResources.RequestError, AppResources.DialogOk);
             }
         }
 
@@ -277,8 +277,9 @@ namespace Taxi.Presentation.Address
                 _promptPopup = null;
             }
 
-            // Unchanged or null text makes no request and keeps _pendingAddressToEdit as it is.
-            if (args.Text != null && _pendingAddressToEdit.Name != args.Text)
+            // Unchanged or null text, or an item that is not a saved point, makes no request and
+            // keeps _pendingAddressToEdit as it is.
+            if (args.Text != null && _pendingAddressToEdit != null && _pendingAddressToEdit.Name != args.Text)
             {
                 await RequestEditAddress(_pendingAddressToEdit?.Id, args.Text);
                 _pendingAddressToEdit = null;

@@ -118,7 +118,10 @@ namespace Taxi.Presentation.AudioMessage
                 }
                 catch (Exception e)
                 {
-                    // ignored
+                    // A recorder that cannot start (no microphone access, device busy) is reported
+                    // in the status line; Cancel stays available.
+                    SendingStatus = AppResources.RequestError;
+                    Sending = true;
                 }
             }
         }

@@ -52,6 +52,7 @@ namespace Taxi.Presentation.Main
 
         protected override void OnDetachingFrom ( BindableObject bindable )
         {
+            StopOnboardingAnimation ( );
             bindable.BindingContextChanged -= OnBindingContextChanged;
             AssociatedObject = null;
             base.OnDetachingFrom ( bindable );

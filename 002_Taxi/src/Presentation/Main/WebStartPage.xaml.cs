@@ -378,9 +378,9 @@ namespace Taxi.Presentation.Main
             }
             else if (propertyName == IsSettingsMenuVisibleProperty.PropertyName)
             {
-                // Menu not yet added or already in the requested state falls through and forces
-                // ShowSettings back to false, keeping the bound value consistent with what is on
-                // screen.
+                // Menu not yet added or already hidden falls through and forces ShowSettings back to
+                // false, keeping the bound value consistent with what is on screen. A shown menu is
+                // hidden only when the flag asks for it, not when the user has just opened it.
                 if (IsSettingsMenuVisible && SettingsMenu != null && !SettingsMenu.GetIsShown())
                 {
                     OnShowMenu();
@@ -388,7 +388,7 @@ namespace Taxi.Presentation.Main
                 }
                 else if (SettingsMenu != null && SettingsMenu.GetIsShown())
                 {
-                    OnHideMenu();
+                    if (!IsSettingsMenuVisible) OnHideMenu();
                     return;
                 }
                 _viewModel.ShowSettings = false;

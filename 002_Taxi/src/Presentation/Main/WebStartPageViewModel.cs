@@ -1018,9 +1018,9 @@ namespace Taxi.Presentation.Main
             if (!_locationApiClient.IsGeolocationEnabled() || (position == null && byUser))
             {
                 CurrentPosition = null;
-                // _generalInfoCts is dereferenced without a null check here, so this path assumes
-                // general-info polling has been started at least once.
-                if (!_generalInfoCts.IsCancellationRequested)
+                // A null _generalInfoCts means general-info polling never started (the page opened
+                // with an active order), which counts as not cancelled.
+                if (!(_generalInfoCts?.IsCancellationRequested ?? false))
                 {
                     Device.BeginInvokeOnMainThread(async () =>
                     {

@@ -173,10 +173,9 @@ namespace Taxi.Presentation.Price
             Price = null;
             Addresses[index].Name = point.Name;
 
-            // A coordinate whose whole part is 0 counts as missing, so points within one degree of
-            // the equator or prime meridian are looked up by name too. If no position comes back,
-            // the point is stored with its old coordinates.
-            if ((int)point.PointPosition().Latitude == 0 || (int)point.PointPosition().Longitude == 0)
+            // A coordinate of exactly 0 counts as missing, and the point is looked up by name. If no
+            // position comes back, the point is stored with its old coordinates.
+            if (point.PointPosition().Latitude == 0 || point.PointPosition().Longitude == 0)
             {
                 ShowLoading = true;
 
@@ -381,12 +380,11 @@ namespace Taxi.Presentation.Price
 
             // Get the from and to only, then send the rest of routes
             var fromAddress = Addresses[0].Name;
-            var toAddress = Addresses[Addresses.Count - 1].Name;
-            // The keys are compared with the point count, which matches the last index only while
-            // the keys are 0 to Count-1.
+            // The destination is the last filled row, so an empty row added after it is left out.
+            var toAddress = _routePoints[_routePoints.Keys.Max()].Name;
             var routes = _routePoints
                 .OrderBy(pair => pair.Key)
-                .Where (x => (x.Key != 0) && (x.Key != _routePoints.Count - 1))
+                .Where (x => (x.Key != 0) && (x.Key != _routePoints.Keys.Max()))
                 .Select(pair => pair.Value.Name).ToList();
 
             // Order coordinates come from the pickup; this throws if key 0 has no point.

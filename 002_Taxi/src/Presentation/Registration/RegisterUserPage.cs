@@ -460,7 +460,8 @@ namespace Taxi.Presentation.Registration
         /// <summary>
         /// The attempt counter is reset so each resume gets the full polling budget. If polling
         /// ends without a cookie, the flow switches to SMS after a 1.5-second pause so the message
-        /// can be read. Cancellation is swallowed because it only means the page was left.
+        /// can be read. Cancellation is swallowed because it only means the page was left; a failed
+        /// SMS request is shown as an alert.
         /// </summary>
         private async void VerifyPhoneConfirmation(string phoneNumber)
         {
@@ -487,6 +488,10 @@ namespace Taxi.Presentation.Registration
             catch (TaskCanceledException)
             {
             }
+            catch (System.Exception e)
+            {
+                await _navigator.DisplayAlertAsync("", AppResources.RequestError, AppResources.DialogOk);
+            }
         }
 
         /// <summary>
@@ -496,13 +501,14 @@ namespace Taxi.Presentation.Registration
         /// </summary>
         private async Task<string> TryVerifyPhoneNumberConfirmation(string phoneNumber)
         {
-            _phoneVerificationCts = new CancellationTokenSource();
+            // Each poll reads its own token source, so a later poll's source never keeps it going.
+            var cts = _phoneVerificationCts = new CancellationTokenSource();
             var tcs = new TaskCompletionSource<string>();
             // If the token is already cancelled when Task.Run is called, the delegate never runs
             // and tcs is never completed.
             Task.Run(async () =>
             {
-                while (!_phoneVerificationCts.IsCancellationRequested &&
+                while (!cts.IsCancellationRequested &&
                        _phoneVerificationAttemptsCount < PhoneVerificationAttemptsThreshold)
                 {
                     try
@@ -514,18 +520,19 @@ namespace Taxi.Presentation.Registration
                             break;
                         }
 
-                        // Only explicit failure responses count toward the threshold. Exceptions
-                        // are retried immediately, without the delay.
+                        // Failure responses and request errors alike count toward the threshold
+                        // and wait before the next try.
                         _phoneVerificationAttemptsCount++;
                         await Task.Delay(TimeSpan.FromSeconds(5));
                     }
                     catch (System.Exception e)
                     {
-                        // ignored
+                        _phoneVerificationAttemptsCount++;
+                        await Task.Delay(TimeSpan.FromSeconds(5));
                     }
                 }
 
-                if (_phoneVerificationCts.IsCancellationRequested)
+                if (cts.IsCancellationRequested)
                 {
                     tcs.TrySetCanceled();
                 }
@@ -533,7 +540,7 @@ namespace Taxi.Presentation.Registration
                 {
                     tcs.TrySetResult(FailedVerificationResponse);
                 }
-            }, _phoneVerificationCts.Token);
+            }, cts.Token);
 
             return await tcs.Task;
         }
@@ -571,12 +578,21 @@ namespace Taxi.Presentation.Registration
         /// <summary>
         /// The cookie must be stored before GetUserModelAsync so that the request is authenticated.
         /// The ride order is started without awaiting it, and after a one-second pause the page is
-        /// popped and login is broadcast.
+        /// popped and login is broadcast. If the user model cannot be fetched, an alert says so and
+        /// the page stays.
         /// </summary>
         private async void ProceedWithCookie(string cookie)
         {
             _dataManager.Cookie = cookie;
-            _session.UserModel = await _apiClient.GetUserModelAsync();
+            try
+            {
+                _session.UserModel = await _apiClient.GetUserModelAsync();
+            }
+            catch (System.Exception e)
+            {
+                await _navigator.DisplayAlertAsync("", AppResources.RequestError, AppResources.DialogOk);
+                return;
+            }
             if (!_registerOnly)
             {
                 RequestRide();
@@ -604,7 +620,7 @@ namespace Taxi.Presentation.Registration
                 {
                     _settings.TimeSelected = false;
                     _session.CleanOrderSessionData();
-                    _analytics.LogViewItemEvent(AnalyticsTaxiEvent.RIDE_ON_TIME_REQUESTED.ToString(), _dataManager.Cookie);
+                    _analytics.LogViewItemEvent(AnalyticsTaxiEvent.RIDE_ON_TIME_REQUESTED.ToString(), orderId);
                 }
                 else
                 {
@@ -616,7 +632,7 @@ namespace Taxi.Presentation.Registration
                     var userModel = new UserModel(_session.UserModel) {Orders = new System.Collections.Generic.List<OrderInfo> {order}};
                     _session.UserModel = userModel;
                     _messenger.Send(new UserModelChangedInCache());
-                    _analytics.LogViewItemEvent(AnalyticsTaxiEvent.RIDE_REQUESTED.ToString(), _dataManager.Cookie);
+                    _analytics.LogViewItemEvent(AnalyticsTaxiEvent.RIDE_REQUESTED.ToString(), orderId);
                 }
             }
             catch (System.Exception e)

@@ -8,6 +8,7 @@ using Taxi.Messaging;
 using Taxi.Messaging.messages;
 using Taxi.Model;
 using Taxi.Networking;
+using Taxi.Resx;
 
 namespace Taxi.Presentation.Settings
 {
@@ -57,8 +58,8 @@ namespace Taxi.Presentation.Settings
         }
         
         /// <summary>
-        /// The profile is saved when the screen is disposed, not on each click. Errors are
-        /// swallowed, so a failed save goes unreported.
+        /// The profile is saved when the screen is disposed, not on each click. A failed save is
+        /// reported in an alert.
         /// </summary>
         public override async void Dispose()
         {
@@ -68,6 +69,7 @@ namespace Taxi.Presentation.Settings
             }
             catch (Exception)
             {
+                await Core.Singletone<TaxiNavigationStack>.Instance.DisplayAlertAsync("", AppResources.RequestError, AppResources.DialogOk);
             }
         }
 

@@ -351,9 +351,9 @@ namespace Taxi.Presentation.Main.DriverInfoBottomMenu
             {
                 foreach (var order in Orders)
                 {
-                    // Orders that already have a review are skipped, so repeated calls do not
-                    // fetch again or add a duplicate key.
-                    if (!(bool)!TripReviews?.ContainsKey(order.CurrentOrderId))
+                    // Only orders that need feedback are reviewed, and those that already have a
+                    // review are skipped, so repeated calls do not fetch again.
+                    if (order.CurrentStatus != UserStatus.OrderRequiresFeedback || !(bool)!TripReviews?.ContainsKey(order.CurrentOrderId))
                     {
                         continue;
                     }
@@ -362,7 +362,7 @@ namespace Taxi.Presentation.Main.DriverInfoBottomMenu
                     var feedbackOptions = await _taxiClient.GetFeedbackOptionsListAsync();
                     feedbackOptions.Add(new FeedbackOptionModel(OtherFeedbackOptionId, AppResources.WhatWasWrongOtherOption));
                     reviewInfo.SetFeedbackOptions(feedbackOptions);
-                    TripReviews?.Add(order.CurrentOrderId, reviewInfo);
+                    TripReviews[order.CurrentOrderId] = reviewInfo;
                 }
 
                 if (IsTripReviewAvailable)
@@ -584,6 +584,8 @@ namespace Taxi.Presentation.Main.DriverInfoBottomMenu
         /// </summary>
         private async void OnSendFeedbackClicked()
         {
+            // A send already under way (the sheet collapsed during it) is not repeated.
+            if (IsSendingReviewInProgress) return;
             IsSendingReviewInProgress = true;
             try
             {
@@ -598,15 +600,19 @@ namespace Taxi.Presentation.Main.DriverInfoBottomMenu
                 await _taxiClient.SendFeedback(ratingStars, tipIndex, complaints);
                 try
                 {
-                    // Removes the first session order no matter which order was reviewed. Any
-                    // failure here is swallowed so the feedback flow still goes on.
+                    // Removes the reviewed order from the session. Any failure here is swallowed
+                    // so the feedback flow still goes on.
                     TripReviews.Remove(CurrentOrderId);
-                    _session.UserModel.Orders.RemoveAt(0);
+                    _session.UserModel.Orders.Remove(CurrentOrder);
                 }
                 catch
                 {
                     // ignored
                 }
+
+                // The review-derived values changed with TripReviews, which Fody cannot track, so
+                // every binding is refreshed.
+                PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(string.Empty));
 
                 // When no reviews are left the sheet collapses. Otherwise the index moves to the
                 // neighbouring order.

@@ -166,6 +166,8 @@ namespace Taxi.Presentation.Main.RideOptionsBottomMenu
                 Device.BeginInvokeOnMainThread(() =>
                 {
                     IsNearCityAvailable = message.City?.EnableNearCity ?? false;
+                    // Rebuilt so the near-city row carries the new city's text, or is gone.
+                    InitRideOptions();
                     InitCarTypes();
                 });
             });
@@ -295,7 +297,7 @@ namespace Taxi.Presentation.Main.RideOptionsBottomMenu
 
                 _session.CleanOrderSessionData();
 
-                _analyticsHelper.LogViewItemEvent(AnalyticsTaxiEvent.RIDE_ON_TIME_REQUESTED.ToString(), _dataManager.Cookie);
+                _analyticsHelper.LogViewItemEvent(AnalyticsTaxiEvent.RIDE_ON_TIME_REQUESTED.ToString(), orderId);
             }
             else
             {
@@ -307,7 +309,7 @@ namespace Taxi.Presentation.Main.RideOptionsBottomMenu
 
                 _messenger.Send(new UserModelChangedInCache());
 
-                _analyticsHelper.LogViewItemEvent(AnalyticsTaxiEvent.RIDE_REQUESTED.ToString(), _dataManager.Cookie);
+                _analyticsHelper.LogViewItemEvent(AnalyticsTaxiEvent.RIDE_REQUESTED.ToString(), orderId);
             }
         }
 
@@ -348,7 +350,7 @@ namespace Taxi.Presentation.Main.RideOptionsBottomMenu
             {
                 _settings.Animal = selected;
             }
-            else if (title == _session.CurrentCity?.NearCityOption)
+            else if (title != null && title == _session.CurrentCity?.NearCityOption)
             {
                 _settings.NearCity = selected;
             }
@@ -400,12 +402,13 @@ namespace Taxi.Presentation.Main.RideOptionsBottomMenu
             }
             else
             {
-                // Deselecting clears the saved code and resets the row title to the bare label.
+                // Deselecting clears the saved code and the row's subtitle and check mark.
                 _settings.PromoCode = null;
                 var menuItem = MenuItems.FirstOrDefault(i => i.Title == AppResources.TripSettingsPromo);
                 if (menuItem != null)
                 {
-                    menuItem.Title = AppResources.TripSettingsPromo;
+                    menuItem.Subtitle = null;
+                    menuItem.Selected = false;
                 }
             }
         }
@@ -480,7 +483,7 @@ namespace Taxi.Presentation.Main.RideOptionsBottomMenu
                     var menuItem = MenuItems.FirstOrDefault(i => i.Title == AppResources.TripSettingsPromo);
                     if (menuItem != null)
                     {
-                        menuItem.Title = AppResources.TripSettingsPromo + ": " + promocode;
+                        menuItem.Subtitle = promocode;
                         menuItem.Selected = true;
                     }
                     

@@ -60,9 +60,10 @@ namespace Taxi.Presentation.Main.SettingsSideMenu
 			if (propertyName == IsShownProperty.PropertyName && !IsShown)
 			{
 				// Waits 150 ms after the menu reports hidden before resetting to the start page,
-				// so the reset runs while the menu is already off screen.
+				// so the reset runs while the menu is already off screen, and not if it was
+				// reopened meanwhile.
 				await Task.Delay(TimeSpan.FromMilliseconds(150));
-				_viewModel.Init();
+				if (!IsShown) _viewModel.Init();
 			}
 		}
 	}

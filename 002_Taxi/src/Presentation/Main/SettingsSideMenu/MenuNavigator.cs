@@ -51,8 +51,8 @@ namespace Taxi.Presentation.Main.SettingsSideMenu
             {
                 return;
             }
-            // The type is pushed before the switch, so REVIEW and unhandled types still land on
-            // the type stack without a matching view.
+            // The type is pushed before the switch; REVIEW and unhandled types, which add no view,
+            // take it off again so the two stacks stay paired.
             _menuItemsBackStack.Push(item);
             switch (item)
             {
@@ -108,8 +108,10 @@ namespace Taxi.Presentation.Main.SettingsSideMenu
                     ShowWebView(urlPath);
                     break;
                 case MenuItemType.REVIEW:
+                    _menuItemsBackStack.Pop();
                     return;
                 default:
+                    _menuItemsBackStack.Pop();
                     return;
             }
             // Children.First() is the view just inserted at index 0, so it pairs this view with
@@ -303,17 +305,18 @@ namespace Taxi.Presentation.Main.SettingsSideMenu
             }
             else
             {
-                // Layout sets the frame once with no animation and leaves the layout bounds
-                // unchanged.
+                // Layout sets the frame once with no animation; the layout bounds are moved too,
+                // so a later layout pass keeps the view off-screen.
                 currentView.Layout(slideOutPosition);
+                AbsoluteLayout.SetLayoutBounds(currentView, new Rectangle(-_menuWidth, 0, 1, 1));
             }
         }
 
         private async Task RemoveSubmenuContent(View view)
         {
-            // Index 1 is the menu under the one being removed, still parked at -_menuWidth since
-            // it slid out.
-            View previousMenu = _containerView.Children[1];
+            // The child after the removed view is the menu under it, still parked at -_menuWidth
+            // since it slid out; a back still sliding out holds index 0, so the index is looked up.
+            View previousMenu = _containerView.Children[_containerView.Children.IndexOf(view) + 1];
             var margin = new Rectangle(0, previousMenu.Y, _menuWidth, previousMenu.Height);
 
             // Both animations run together: the top view leaves to the left while the previous one

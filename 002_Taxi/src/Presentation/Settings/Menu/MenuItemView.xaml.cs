@@ -22,6 +22,8 @@ namespace Taxi.Presentation.Settings.Menu
 
             if(this.BindingContext is MenuListItem item && item.CheckMarkClickedCommand != null)
             {
+                // A reused row drops the recognizer of its previous item first.
+                CheckMarkContentView.GestureRecognizers.Clear();
 
                 var tapGesture = new TapGestureRecognizer
                 {
