@@ -519,17 +519,16 @@ namespace Taxi.Presentation.Registration
                             tcs.TrySetResult(cookie);
                             break;
                         }
-
-                        // Failure responses and request errors alike count toward the threshold
-                        // and wait before the next try.
-                        _phoneVerificationAttemptsCount++;
-                        await Task.Delay(TimeSpan.FromSeconds(5));
                     }
                     catch (System.Exception e)
                     {
-                        _phoneVerificationAttemptsCount++;
-                        await Task.Delay(TimeSpan.FromSeconds(5));
+                        // A request error is counted below like a failure response.
                     }
+
+                    // Failure responses and request errors alike count toward the threshold and
+                    // wait before the next try.
+                    _phoneVerificationAttemptsCount++;
+                    await Task.Delay(TimeSpan.FromSeconds(5));
                 }
 
                 if (cts.IsCancellationRequested)
