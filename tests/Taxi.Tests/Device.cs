@@ -126,6 +126,13 @@ namespace Taxi.Tests
             return device;
         }
 
+        // With the map shown: the side menu's sign-in, confirmed by the server's call, and the alert that follows.
+        public static string[] SignInByCall(string phone) => new[]
+        {
+            "tap MenuButton", "wait 2", "tap Enter phone number", "wait 2", "type PhoneNumberEntry " + phone, "done PhoneNumberEntry",
+            "tap Call", "wait 14", "answer OK"
+        };
+
         // "Order a taxi" without a session: the registration page, confirmed by the server's call.
         public static string[] OrderThroughSignIn(string phone) => new[]
         {

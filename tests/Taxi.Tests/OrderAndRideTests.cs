@@ -113,10 +113,13 @@ namespace Taxi.Tests
         [Fact]
         public void ASecondCarStartsAtTheSavedPlaceChosenOnTheMapAndStaysActiveWhileTheFirstIsReviewed()
         {
-            var screen = new Device().Run("wait 6", "tap MenuButton", "wait 2", "tap Enter phone number", "wait 2",
-                "type PhoneNumberEntry +380503330003", "done PhoneNumberEntry", "tap Call", "wait 14", "answer OK", "wait 2",
-                "tap StartAddressLabel", "wait 2", "tap Work", "wait 3", "tap Order a taxi", "wait 5", "js showTopNativeButtons true", "wait 1",
-                "tap AddAnotherRideButton", "wait 14", "tap Order another taxi", "wait 17", "tap >", "wait 2");
+            var screen = new Device().Run(new[] { "wait 6" }
+                .Concat(Device.SignInByCall("+380503330003"))
+                .Concat(new[]
+                {
+                    "wait 2", "tap StartAddressLabel", "wait 2", "tap Work", "wait 3", "tap Order a taxi", "wait 5", "js showTopNativeButtons true", "wait 1",
+                    "tap AddAnotherRideButton", "wait 14", "tap Order another taxi", "wait 17", "tap >", "wait 2"
+                }).ToArray());
 
             var popup = screen.Substring(screen.IndexOf("== AddCarPopup ==", StringComparison.Ordinal));
             Assert.StartsWith("== AddCarPopup ==\n  web #LocalWebView: https://city1.taxi.example/root//mainmap/?lang=en&cookie=", popup);

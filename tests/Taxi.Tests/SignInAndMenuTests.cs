@@ -35,10 +35,9 @@ namespace Taxi.Tests
         public void SignInByPhoneCallThenDeleteProfileSignsOutAfterTheConfirmation()
         {
             var device = new Device();
-            var screen = device.Run("wait 7", "tap MenuButton", "wait 2", "tap Enter phone number", "wait 2",
-                "type PhoneNumberEntry +380671112233", "done PhoneNumberEntry", "tap Call", "wait 14", "answer OK",
+            var screen = device.Run(Steps("wait 7", Device.SignInByCall("+380671112233"),
                 "tap MenuButton", "wait 2", "tap Delete profile", "wait 1", "answer No", "wait 1",
-                "tap Delete profile", "wait 1", "answer Yes", "wait 2", "tap MenuButton", "wait 2");
+                "tap Delete profile", "wait 1", "answer Yes", "wait 2", "tap MenuButton", "wait 2"));
 
             Assert.Contains("We will call you now to confirm the number", screen);
             Assert.Contains("+380671112233 signed in", Log);
