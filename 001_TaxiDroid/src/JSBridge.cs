@@ -54,7 +54,7 @@ namespace Taxi.Droid
 
         [JavascriptInterface]
         [Export("showTopNativeWidgets")]
-        public void ShowTopNativeControls(string data)
+        public void ShowTopNativeWidgets(string data)
         {
             if (_hybridWebViewRenderer != null && _hybridWebViewRenderer.TryGetTarget(out var hybridRenderer))
             {
@@ -79,12 +79,12 @@ namespace Taxi.Droid
             try
             {
                 var uri = Android.Net.Uri.Parse(url);
-                var intentXamarinBrowser = new Android.Content.Intent(Android.Content.Intent.ActionView);
-                intentXamarinBrowser.SetData(uri);
+                var browserIntent = new Android.Content.Intent(Android.Content.Intent.ActionView);
+                browserIntent.SetData(uri);
 
                 // Needs a current activity. A failed start, such as no app able to handle the
                 // link, is reported to App Center instead of crashing.
-                Plugin.CurrentActivity.CrossCurrentActivity.Current.Activity.StartActivity(intentXamarinBrowser);
+                Plugin.CurrentActivity.CrossCurrentActivity.Current.Activity.StartActivity(browserIntent);
             }
             catch (Exception e)
             {

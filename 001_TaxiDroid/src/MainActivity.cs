@@ -252,7 +252,7 @@ namespace Taxi.Droid
         {
             Java.Util.Locale locale = Java.Util.Locale.Default;
             string language = locale.Language;
-            string Country = locale.Country;
+            string country = locale.Country;
             
             var storage = new UserDataStorage_Droid();
             string appLanguageCache = storage.GetItem("selectedLanguage");
@@ -260,15 +260,15 @@ namespace Taxi.Droid
             {
                 // Expects a two-part tag such as "ro-RO"; any other shape keeps the device
                 // language and country.
-                var localizastionParts = appLanguageCache.Locale()?.Split('-');
-                if (localizastionParts?.Length == 2)
+                var localizationParts = appLanguageCache.Locale()?.Split('-');
+                if (localizationParts?.Length == 2)
                 {
-                    language = localizastionParts[0];
-                    Country = localizastionParts[1];
+                    language = localizationParts[0];
+                    country = localizationParts[1];
                 }
             }
             
-            base.AttachBaseContext( LocalizedContextWrapper.Wrap(@base, language, Country));
+            base.AttachBaseContext( LocalizedContextWrapper.Wrap(@base, language, country));
         }
 
         public void StartResizeAssist()
