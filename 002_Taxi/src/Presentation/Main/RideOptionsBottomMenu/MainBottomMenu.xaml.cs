@@ -64,9 +64,9 @@ namespace Taxi.Presentation.Main.RideOptionsBottomMenu
         private double CalculateMenuHeight()
         {
             var menuItemsCount = _viewModel?.MenuItems?.Count ?? 0;
-            var safeAreanso = _screenInfo.GetSafeAreas();
+            var safeAreas = _screenInfo.GetSafeAreas();
             // Devices without a bottom inset get a fixed 10 of padding instead.
-            var bottomSafeArea = safeAreanso.Bottom > 0 ? safeAreanso.Bottom : 10;
+            var bottomSafeArea = safeAreas.Bottom > 0 ? safeAreas.Bottom : 10;
             // Row height 48 matches the menu item HeightRequest. Example: 3 items with a bottom
             // inset of 34 gives 226 + 144 + 34 = 404.
             return DraggerButtonHeight + (48 * menuItemsCount) + bottomSafeArea;

@@ -317,12 +317,12 @@ namespace Taxi.Presentation.Main.SettingsSideMenu
             // The child after the removed view is the menu under it, still parked at -_menuWidth
             // since it slid out; a back still sliding out holds index 0, so the index is looked up.
             View previousMenu = _containerView.Children[_containerView.Children.IndexOf(view) + 1];
-            var margin = new Rectangle(0, previousMenu.Y, _menuWidth, previousMenu.Height);
+            var slideInPosition = new Rectangle(0, previousMenu.Y, _menuWidth, previousMenu.Height);
 
             // Both animations run together: the top view leaves to the left while the previous one
             // slides back to x = 0.
             await Task.WhenAll(view.LayoutTo(new Rectangle(-_menuWidth, view.Y, _menuWidth, view.Height), MenuAnimationDurationMillis, Easing.CubicIn),
-                previousMenu.LayoutTo(margin, MenuAnimationDurationMillis, Easing.CubicOut));
+                previousMenu.LayoutTo(slideInPosition, MenuAnimationDurationMillis, Easing.CubicOut));
 
             // Restores full-size proportional bounds so the returning menu fills the container
             // again on the next layout pass.
