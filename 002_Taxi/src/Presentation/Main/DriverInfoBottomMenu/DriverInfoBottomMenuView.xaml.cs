@@ -145,8 +145,7 @@ namespace Taxi.Presentation.Main.DriverInfoBottomMenu
                 case OrderInfoMenuState.ClientInCar:
                     // Example: DriverFound with a 34 bottom inset gives 170 + 34 + 80 + 70 = 354;
                     // the other two driver states give 274.
-                    double h = viewState == OrderInfoMenuState.DriverFound ? 80 : 0;
-                    height += h + 70;
+                    height += (viewState == OrderInfoMenuState.DriverFound ? 80 : 0) + 70;
                     break;
                 case OrderInfoMenuState.Review:
                 case OrderInfoMenuState.ReviewTopRated:
@@ -157,13 +156,13 @@ namespace Taxi.Presentation.Main.DriverInfoBottomMenu
                     // Add padding only for feedback menu.
                     int padding = viewState == OrderInfoMenuState.ReviewWithFeedback ? 75 : 0;
 
-                    double screenHeight = _isTabsVisible
+                    double tabsHeight = _isTabsVisible
                         ? (Double) Application.Current.Resources["TabsViewHeight"]
                         : 0;
 
                     // Usable height is the screen minus the top safe area and, when tabs are
                     // shown, the tab bar. Example: 812 - 44 - 50 gives 718.
-                    double screenHeightWithoutMargins = screenSize.Height - screenMargins.Top - screenHeight;
+                    double screenHeightWithoutMargins = screenSize.Height - screenMargins.Top - tabsHeight;
 
                     if (_viewModel.IsTripFeedbackOptionsVisible)
                     {
