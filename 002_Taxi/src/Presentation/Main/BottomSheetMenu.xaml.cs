@@ -35,7 +35,7 @@ namespace Taxi.Presentation.Main
             WidthRequest = DependencyService.Get<IScreenInfo>().GetSrceenSize().Width;
             // Uses the dragger height for the current state as the initial sheet height; the real
             // dragger height is then set to 0 until a state is shown.
-            HeightRequest = (double)DraggerButtonHeightFor(CurrentState);
+            HeightRequest = DraggerButtonHeightFor(CurrentState);
             MenuOrientations = MenuOrientation.VerticalUp;
             DraggerButtonHeight = 0;
             BackgroundColor = Color.Transparent;
@@ -94,7 +94,7 @@ namespace Taxi.Presentation.Main
             EnableBackgroundOverlay = IsBackgroundOverlayEnabled(CurrentState);
             // If ride options are already shown, they are reset through a message instead of being
             // rebuilt.
-            if (_currentView is MainBottomMenu mainBottomMenu)
+            if (_currentView is MainBottomMenu)
             {
                 _messanger.Send(new ResetRideOptionsMessage());
                 return;
@@ -110,7 +110,7 @@ namespace Taxi.Presentation.Main
 
             // An existing driver view is kept as is, and the passed orders are ignored; later
             // updates go through OnOrdersChanged.
-            if (_currentView is DriverInfoBottomMenuView driverInfoBottomMenu)
+            if (_currentView is DriverInfoBottomMenuView)
             {
                 return;
             }
