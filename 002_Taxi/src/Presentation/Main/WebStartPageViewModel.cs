@@ -988,7 +988,7 @@ namespace Taxi.Presentation.Main
             // The web map receives the coordinates only when the user model asks for them. The
             // send runs on a background task.
             if (User?.ShouldSendUserCoos ?? false)
-                Task.Run(() => { TrySendPositionAsync(position); });
+                Task.Run(() => { TrySendPosition(position); });
         }
 
         /// <summary>
@@ -1755,7 +1755,7 @@ namespace Taxi.Presentation.Main
             ShowAdditionalRidePopup = true;
         }
 
-        private void TrySendPositionAsync(Position position)
+        private void TrySendPosition(Position position)
         {
             if (position == null || !position.IsValid()) return;
 

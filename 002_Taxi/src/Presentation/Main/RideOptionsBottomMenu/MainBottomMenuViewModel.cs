@@ -264,7 +264,7 @@ namespace Taxi.Presentation.Main.RideOptionsBottomMenu
                 try
                 {
                     var orderId = await _taxiClient.MakeOrderAsync(startAddress, finishAddress, favoriteAddressId, false, intermediateAddresses);
-                    ProceedAfterMakeOrderAsync(orderId);
+                    ProceedAfterMakeOrder(orderId);
                 }
                 catch (Exception)
                 {
@@ -275,7 +275,7 @@ namespace Taxi.Presentation.Main.RideOptionsBottomMenu
             }
         }
 
-        void ProceedAfterMakeOrderAsync(string orderId)
+        void ProceedAfterMakeOrder(string orderId)
         {
             _messenger.Send(new SuccessfulRideRequestMessage(orderId, false));
 
