@@ -395,11 +395,11 @@ namespace Taxi.Presentation.Main
             }
         }
 
-        private void OnMapMoved(string obj)
+        private void OnMapMoved(string coordinates)
         {
             // Map sends "latitude;longitude" as text; fewer than two parts makes the index access
             // throw.
-            var values = obj.Split(';');
+            var values = coordinates.Split(';');
             var latitude = values[0];
             var longitude = values[1];
 

@@ -1352,8 +1352,7 @@ namespace Taxi.Presentation.Main
             {
                 var position = _settings.CurrentPosition;
 
-                var carTime = await TaxiClient.Instance.GetCarTime(position.Latitude, position.Longitude, token);
-                CarTime = carTime;
+                CarTime = await TaxiClient.Instance.GetCarTime(position.Latitude, position.Longitude, token);
 
                 if (!_settings.TimeSelected)
                     AddressTimeLabel = CarTime;
