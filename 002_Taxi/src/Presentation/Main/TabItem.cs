@@ -41,8 +41,6 @@ namespace Taxi.Presentation.Main
 		#region Methods
 		public event PropertyChangedEventHandler PropertyChanged;
 
-		[System.CodeDom.Compiler.GeneratedCode("PropertyChanged.Fody", "4.1.0.0")]
-		[System.Diagnostics.DebuggerNonUserCode]
 		protected void OnPropertyChanged ( PropertyChangedEventArgs eventArgs )
 		{
 			var changed = PropertyChanged;
