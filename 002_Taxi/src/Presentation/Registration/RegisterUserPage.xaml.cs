@@ -42,7 +42,7 @@ namespace Taxi.Presentation.Registration
 																 null, null );
 
 			// These effects style the checkbox border and corners only on iOS.
-			if( Device.RuntimePlatform == "iOS" )
+			if( Device.RuntimePlatform == Device.iOS )
 			{
 				SlimBorderEffect.SetBorderColor( AgreementCheckbox, (Color) Application.Current.Resources[ "GrayColor" ] );
 				RoundCornersEffect.SetCornerRadius( AgreementCheckbox, 5 );

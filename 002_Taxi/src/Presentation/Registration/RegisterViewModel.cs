@@ -628,8 +628,7 @@ namespace Taxi.Presentation.Registration
                         CurrentOrderId = orderId,
                         CurrentStatus = UserStatus.Search
                     };
-                    var userModel = new UserModel(_session.UserModel) {Orders = new System.Collections.Generic.List<OrderInfo> {order}};
-                    _session.UserModel = userModel;
+                    _session.UserModel = new UserModel(_session.UserModel) {Orders = new System.Collections.Generic.List<OrderInfo> {order}};
                     _messenger.Send(new UserModelChangedInCache());
                     _analytics.LogViewItemEvent(AnalyticsTaxiEvent.RIDE_REQUESTED.ToString(), orderId);
                 }
