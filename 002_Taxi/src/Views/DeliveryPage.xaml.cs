@@ -103,9 +103,7 @@ namespace Taxi.Views
         /// </summary>
         protected override bool OnBackButtonPressed()
         {
-            string backButtonClicked = Scripts.BackButtonClicked();
-
-            WebView.EvaluateJavaScript(backButtonClicked);
+            WebView.EvaluateJavaScript(Scripts.BackButtonClicked());
 
             return true;
         }
@@ -121,9 +119,7 @@ namespace Taxi.Views
 
         void OnNavigationHeaderBackButtonClicked(object sender, EventArgs args)
         {
-            string backButtonClicked = Scripts.BackButtonClicked();
-
-            WebView.EvaluateJavaScript(backButtonClicked);
+            WebView.EvaluateJavaScript(Scripts.BackButtonClicked());
         }
 
         void OnNavigationHeaderCrossButtonClicked(object sender, EventArgs args)
@@ -155,13 +151,10 @@ namespace Taxi.Views
 
         Uri GetDeliveryUri(object deeplink = null)
         {
-            double latitude;
-            double longitude;
-
             var position = _settings.CurrentPosition;
 
-            latitude = position?.Latitude ?? 0;
-            longitude = position?.Longitude ?? 0;
+            double latitude = position?.Latitude ?? 0;
+            double longitude = position?.Longitude ?? 0;
 
             // The stored position is replaced by the city centre only when geolocation is off and
             // a coordinate is zero; with geolocation on, a zero position passes through unchanged.
@@ -189,9 +182,8 @@ namespace Taxi.Views
         void OnGetDeviceToken()
         {
             var deviceToken = Singletone<UserDataManager>.Instance.DeviceToken;
-            var returnToken = Scripts.ReturnDeviceToken(deviceToken);
 
-            WebView.EvaluateJavaScript(returnToken);
+            WebView.EvaluateJavaScript(Scripts.ReturnDeviceToken(deviceToken));
         }
 
         async void OnGetUserPoisition()
@@ -207,17 +199,13 @@ namespace Taxi.Views
                 var latitude = position.Latitude.ToString(CultureInfo.InvariantCulture);
                 var longitude = position.Longitude.ToString(CultureInfo.InvariantCulture);
 
-                var returnPostion = Scripts.ReturnUserPosition(latitude, longitude);
-
-                WebView.EvaluateJavaScript(returnPostion);
+                WebView.EvaluateJavaScript(Scripts.ReturnUserPosition(latitude, longitude));
             }
             catch (Exception)
             {
                 // On failure the site is still answered, with a zero position, so a pending
                 // request on its side is not left waiting.
-                var returnPostion = Scripts.ReturnUserPosition("0.0", "0.0");
-
-                WebView.EvaluateJavaScript(returnPostion);
+                WebView.EvaluateJavaScript(Scripts.ReturnUserPosition("0.0", "0.0"));
             }
         }
 
@@ -231,9 +219,7 @@ namespace Taxi.Views
 
                 await _navigator.ShowPaymentPageAsync(url);
 
-                var closePayProcess = Scripts.PayWindowClosed();
-
-                WebView.EvaluateJavaScript(closePayProcess);
+                WebView.EvaluateJavaScript(Scripts.PayWindowClosed());
 
                 _canNavigate = true;
             }
