@@ -62,11 +62,11 @@ namespace Taxi.Views
         /// Map callback payload is "lat;long"; a payload without ';' throws IndexOutOfRange inside
         /// async void, which cannot be awaited or caught by the caller.
         /// </summary>
-        private async void OnMapMoved(string s)
+        private async void OnMapMoved(string coordinates)
         {
-            string[] coordinate = s.Split(';');
-            string lat = coordinate[0];
-            string @long = coordinate[1];
+            string[] parts = coordinates.Split(';');
+            string lat = parts[0];
+            string @long = parts[1];
             await _viewModel.OnMapMoved(new Position { Latitude = lat.StringToDouble(), Longitude = @long.StringToDouble() });
         }
 
