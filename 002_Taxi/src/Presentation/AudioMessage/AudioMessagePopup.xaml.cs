@@ -98,15 +98,13 @@ namespace Taxi.Presentation.AudioMessage
 
         private void OnSendVoiceMessage(AudioMessageViewModel vm)
         {
-            var eventArgs = new AudioMessagePopupArgs(true, vm.AudioFilePath);
             // Closed may have no subscriber, so the popup then only reports nothing.
-            Closed?.Invoke(this, eventArgs);
+            Closed?.Invoke(this, new AudioMessagePopupArgs(true, vm.AudioFilePath));
         }
 
         private void OnClosePopup(AudioMessageViewModel vm)
         {
-            var eventArgs = new AudioMessagePopupArgs(false, null);
-            Closed?.Invoke(this, eventArgs);
+            Closed?.Invoke(this, new AudioMessagePopupArgs(false, null));
         }
     }
 }

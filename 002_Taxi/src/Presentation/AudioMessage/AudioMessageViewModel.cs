@@ -110,9 +110,9 @@ namespace Taxi.Presentation.AudioMessage
                 {
                     // The first await only starts recording; the returned task completes when
                     // recording ends, either by stop or by the 30-second timeout.
-                    var t = await _recorder.StartRecording();
+                    var recordingTask = await _recorder.StartRecording();
                     OnRecordingStarted();
-                    await t;
+                    await recordingTask;
                     // Reached on the timeout as well, which disables Stop and enables Send.
                     OnRecordingStoped();
                 }
@@ -148,8 +148,7 @@ namespace Taxi.Presentation.AudioMessage
             CanClosePopup(false);
             try
             {
-                var file = _recorder.GetAudioFilePath();
-                await Core.Singletone<TaxiClient>.Instance.SendVoiceMessageAsync(_orderId, file);
+                await Core.Singletone<TaxiClient>.Instance.SendVoiceMessageAsync(_orderId, _recorder.GetAudioFilePath());
                 SendingStatus = AppResources.VoiceMessageSuccess;
                 // Keeps the success text visible for 1.5 seconds before the popup closes.
                 await Task.Delay(TimeSpan.FromMilliseconds(1500));
