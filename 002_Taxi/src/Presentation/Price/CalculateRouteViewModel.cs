@@ -153,9 +153,7 @@ namespace Taxi.Presentation.Price
             _favoritesAddressPage.ItemSelected -= AddressSuggestionReceived;
             _favoritesAddressPage = null;
 
-            var selectedAddress = args.SelectedItem;
-
-            ProcessNewPoint(_pendingAddressIndex, selectedAddress);
+            ProcessNewPoint(_pendingAddressIndex, args.SelectedItem);
 
             await _navigator.PopModalAsync(true);
         }

@@ -37,8 +37,7 @@ namespace Taxi.Presentation.WebView
             var destinationUrl = args.Url;
             try
             {
-                var uri = new Uri(destinationUrl);
-                var host = uri.Host;
+                var host = new Uri(destinationUrl).Host;
                 // Substring match on the host, so subdomains and any host containing these strings
                 // are also diverted.
                 if (host.Contains(PaymentGateway1) || host.Contains(PaymentGateway2))

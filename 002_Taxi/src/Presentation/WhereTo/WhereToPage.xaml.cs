@@ -47,8 +47,7 @@ namespace Taxi.Presentation.WhereTo
                     Longitude = addressParts[1],
                     Name = title.Trim()
                 };
-                var args = new FinishAddressSelectedEventArgs() {FinishPoint = finishPoint};
-                FinishPointSelected?.Invoke(this, args);
+                FinishPointSelected?.Invoke(this, new FinishAddressSelectedEventArgs() {FinishPoint = finishPoint});
             });
         }
 
