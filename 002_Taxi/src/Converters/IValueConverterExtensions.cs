@@ -12,22 +12,20 @@ namespace Taxi.Converters
     {
       if (parameter is double)
       {
-        var smallKeyboardThreshold = (double) parameter;
         // Convert.ToInt32 rounds half to even: 2.5 becomes 2 and 3.5 becomes 4.
-        return Convert.ToInt32(smallKeyboardThreshold);
+        return Convert.ToInt32((double) parameter);
       }
 
       if (parameter is int)
       {
-        var smallKeyboardThreshold = (int) parameter;
-        return smallKeyboardThreshold;
+        return (int) parameter;
       }
 
-      var stringKeyboardThreshold = parameter as string;
-      if (stringKeyboardThreshold != null)
+      var stringParameter = parameter as string;
+      if (stringParameter != null)
       {
         // Parses with the current culture. A non-numeric string throws FormatException.
-        return int.Parse(stringKeyboardThreshold);
+        return int.Parse(stringParameter);
       }
 
       throw new ArgumentException($"Unsupported paramter of type {parameter.GetType().FullName}");
