@@ -54,9 +54,9 @@ namespace Taxi.Effects
       // applies padding.
       if (!thickness.IsAnyPositive())
       {
-        var text = visualElement.Effects.OfType<EntryPaddingEffect>().FirstOrDefault();
+        var padding = visualElement.Effects.OfType<EntryPaddingEffect>().FirstOrDefault();
 
-        if (text != null) visualElement.Effects.Remove(text);
+        if (padding != null) visualElement.Effects.Remove(padding);
       }
     }
   }

@@ -36,8 +36,6 @@ namespace Taxi.Effects
       // Only a View has an Effects collection; other bindables are ignored.
       if (!(bindable is View visualElement)) return;
 
-      var cornerRadiusGroup = (CornerRadius)newValue;
-
       // Any value change adds the effect once. No value removes it, so it stays once attached.
       var roundCorner = visualElement.Effects.OfType<RoundCornersEffect>().FirstOrDefault();
 
