@@ -208,7 +208,7 @@ namespace Taxi.Controls
                 TextLabel.TextColor = Selected ? _selectedTextColor : _textColor;
                 // If the chosen field is null, the image source is set to null and no background
                 // is shown.
-                BackgroundImageView.Source = Selected ? (string)_selectedBackgroundImage : (string)_backgroundImage;
+                BackgroundImageView.Source = Selected ? _selectedBackgroundImage : _backgroundImage;
             }
             else if (propertyName == FontFamilyProperty.PropertyName)
             {

@@ -88,15 +88,13 @@ namespace Taxi.Controls.Abstract
 
             while ((int)(rightFontSize - leftFontSize) > 1)
             {
-                var tmp = rightFontSize;
-
                 if (TextWidthForFontSize(rightFontSize) > Width)
                 {
-                    rightFontSize = tmp - 1;
+                    rightFontSize -= 1;
                 }
                 else
                 {
-                    leftFontSize = tmp;
+                    leftFontSize = rightFontSize;
                 }
             }
 
