@@ -163,33 +163,31 @@ namespace Taxi.Networking
         /// </summary>
         public async Task<CancelOrderResponse> AskForOrderCancellation(string orderId)
         {
-            var taxiClient = _session.CurrentCity.Domain;
+            var domain = _session.CurrentCity.Domain;
             var cookie = Core.Singletone<UserDataManager>.Instance.Cookie;
-            var response = await Core.Singletone<ApiClient>.Instance.CancelOrderAsync(taxiClient, orderId, cookie, "ask");
-            return response;
+            return await Core.Singletone<ApiClient>.Instance.CancelOrderAsync(domain, orderId, cookie, "ask");
         }
 
         public async Task<CancelOrderResponse> ConfirmOrderCancellation(string orderId, int money)
         {
-            var taxiClient = _session.CurrentCity.Domain;
+            var domain = _session.CurrentCity.Domain;
             var cookie = Core.Singletone<UserDataManager>.Instance.Cookie;
             // The amount is formatted through CultureHelper so it does not depend on the device's
             // number format.
-            var response = await Core.Singletone<ApiClient>.Instance.CancelOrderAsync(taxiClient, orderId, cookie, "cancel", CultureHelper.IntToString(money));
-            return response;
+            return await Core.Singletone<ApiClient>.Instance.CancelOrderAsync(domain, orderId, cookie, "cancel", CultureHelper.IntToString(money));
         }
 
         public async Task CancelPreliminaryOrder()
         {
-            var taxiClient = _session.CurrentCity.Domain;
+            var domain = _session.CurrentCity.Domain;
             var id = _session.UserModel.PreorderId;
             var cookie = Core.Singletone<UserDataManager>.Instance.Cookie;
-            await Core.Singletone<ApiClient>.Instance.CancelPreliminaryOrderAsync(taxiClient, id, cookie);
+            await Core.Singletone<ApiClient>.Instance.CancelPreliminaryOrderAsync(domain, id, cookie);
         }
 
-        internal Uri GetTopupUri(string cockie)
+        internal Uri GetTopupUri(string cookie)
         {
-            return Core.Singletone<ApiClient>.Instance.GetTopupUri(Core.Singletone<TaxiSession>.Instance.CurrentCity, Core.Singletone<TaxiSession>.Instance.UserModel?.PhoneNumber, cockie);
+            return Core.Singletone<ApiClient>.Instance.GetTopupUri(Core.Singletone<TaxiSession>.Instance.CurrentCity, Core.Singletone<TaxiSession>.Instance.UserModel?.PhoneNumber, cookie);
         }
 
         /// <summary>
@@ -301,13 +299,12 @@ namespace Taxi.Networking
 
         public WebViewSource GetUserHistory(string cookie)
         {
-            var str = Core.Singletone<ApiClient>.Instance.GetUserHistory(Core.Singletone<TaxiSession>.Instance.CurrentCity, cookie);
-            return str;
+            return Core.Singletone<ApiClient>.Instance.GetUserHistory(Core.Singletone<TaxiSession>.Instance.CurrentCity, cookie);
         }
 
         public async Task<string> GetGeneralInformation(double lat, double lng, System.Nullable<System.Threading.CancellationToken> token = default)
         {
-            var cook = Core.Singletone<UserDataManager>.Instance.Cookie;
+            var cookie = Core.Singletone<UserDataManager>.Instance.Cookie;
             var city = _session.CurrentCity;
             var finishAddress = _session.FinishLocationName;
 
@@ -316,15 +313,13 @@ namespace Taxi.Networking
             // used.
             if (string.IsNullOrEmpty(finishAddress))
             {
-                var generalInformation = await Core.Singletone<ApiClient>.Instance.GetGeneralInformation(city, lat, lng, cook, token);
-                return generalInformation;
+                return await Core.Singletone<ApiClient>.Instance.GetGeneralInformation(city, lat, lng, cookie, token);
             }
             else
             {
                 var startAddress = _session.LocationName;
                 var query = _settings.Query();
-                var generalInformation = await Core.Singletone<ApiClient>.Instance.GetGeneralInformationWithFinishAddress(city, startAddress, finishAddress, query, cook, token);
-                return generalInformation;
+                return await Core.Singletone<ApiClient>.Instance.GetGeneralInformationWithFinishAddress(city, startAddress, finishAddress, query, cookie, token);
             }
         }
 
@@ -332,9 +327,9 @@ namespace Taxi.Networking
         {
             var domain = _session.Domain;
             var cookie = _dataManager.Cookie;
-            string str = await Core.Singletone<ApiClient>.Instance.GetCarTime(domain, lat, lng, cookie, token);
+            string carTime = await Core.Singletone<ApiClient>.Instance.GetCarTime(domain, lat, lng, cookie, token);
             // The server reply is trimmed because it may carry trailing whitespace or line breaks.
-            return str.Trim();
+            return carTime.Trim();
         }
 
         public async Task<Config> GetConfigAsync()
@@ -395,8 +390,8 @@ namespace Taxi.Networking
                 text = "/taxiorder/" + id + "/admin/" + Environment.NewLine + text;
             }
             var domain = Core.Singletone<TaxiSession>.Instance.Domain;
-            var taxiCode = Core.Singletone<TaxiSession>.Instance.CurrentCity.Id;
-            await Core.Singletone<ApiClient>.Instance.SendServiceFeedbackNewAsync(domain, taxiCode, cookie, text, ApplicationVersion.Current, photos);
+            var cityId = Core.Singletone<TaxiSession>.Instance.CurrentCity.Id;
+            await Core.Singletone<ApiClient>.Instance.SendServiceFeedbackNewAsync(domain, cityId, cookie, text, ApplicationVersion.Current, photos);
         }
 
         internal async Task GetUserProfile(string cookie)
@@ -450,12 +445,12 @@ namespace Taxi.Networking
 
         internal async Task<PriceResponse> CalculatePriceNew(IList<IPointOfInterest> routePoints)
         {
-            var set = SettingsManager.Instance;
+            var settings = SettingsManager.Instance;
             var cookie = _dataManager.Cookie;
 
             // Price calculation uses its own settings query, CalculatePriceQuery, not the order
             // query.
-            return await Core.Singletone<ApiClient>.Instance.CalculateRouteNew(Core.Singletone<TaxiSession>.Instance.Domain, routePoints, set.CalculatePriceQuery(), cookie);
+            return await Core.Singletone<ApiClient>.Instance.CalculateRouteNew(Core.Singletone<TaxiSession>.Instance.Domain, routePoints, settings.CalculatePriceQuery(), cookie);
         }
 
         public Uri PayByCardUri(int tips)
