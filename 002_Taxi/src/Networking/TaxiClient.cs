@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net;
+using System.Threading;
 using System.Threading.Tasks;
 using Taxi.DataAccess;
 using Taxi.DeviceFeature;
@@ -194,7 +195,7 @@ namespace Taxi.Networking
         /// This method never throws. Every failure yields null, and only a missing user also clears
         /// the cookie.
         /// </summary>
-        public async Task<UserModel> GetUserModelAsync(System.Nullable<System.Threading.CancellationToken> token = default)
+        public async Task<UserModel> GetUserModelAsync(CancellationToken? token = default)
         {
             var cookie = _dataManager.Cookie;
             try
@@ -302,7 +303,7 @@ namespace Taxi.Networking
             return Core.Singletone<ApiClient>.Instance.GetUserHistory(Core.Singletone<TaxiSession>.Instance.CurrentCity, cookie);
         }
 
-        public async Task<string> GetGeneralInformation(double lat, double lng, System.Nullable<System.Threading.CancellationToken> token = default)
+        public async Task<string> GetGeneralInformation(double lat, double lng, CancellationToken? token = default)
         {
             var cookie = Core.Singletone<UserDataManager>.Instance.Cookie;
             var city = _session.CurrentCity;
@@ -323,7 +324,7 @@ namespace Taxi.Networking
             }
         }
 
-        public async Task<string> GetCarTime(double lat, double lng, System.Nullable<System.Threading.CancellationToken> token = default)
+        public async Task<string> GetCarTime(double lat, double lng, CancellationToken? token = default)
         {
             var domain = _session.Domain;
             var cookie = _dataManager.Cookie;
@@ -494,7 +495,7 @@ namespace Taxi.Networking
                 SettingsManager.Instance.Cooy.ToString());
         }
 
-        public async Task<List<SearchPoint>> SearchWithCoordinatesAsync(string expression, string cookie, System.Nullable<System.Threading.CancellationToken> token = default)
+        public async Task<List<SearchPoint>> SearchWithCoordinatesAsync(string expression, string cookie, CancellationToken? token = default)
         {
             return await Core.Singletone<ApiClient>.Instance.SearchWithCoordinatesAsync(Core.Singletone<TaxiSession>.Instance.CurrentCity.Domain,
                 Core.Singletone<TaxiSession>.Instance.CurrentCity.Geocoder, expression, cookie, 
@@ -524,7 +525,7 @@ namespace Taxi.Networking
             return await Core.Singletone<ApiClient>.Instance.SendVoiceMessageAsync(domain, cookie, orderId, pathToFile);
         }
 
-        public async Task<PromocodeResponse> ApplyPromocode(string promocode, System.Nullable<System.Threading.CancellationToken> token = default)
+        public async Task<PromocodeResponse> ApplyPromocode(string promocode, CancellationToken? token = default)
         {
             var cookie = Core.Singletone<UserDataManager>.Instance.Cookie;
             var domain = Core.Singletone<TaxiSession>.Instance.Domain;
@@ -539,7 +540,7 @@ namespace Taxi.Networking
                 token);
         }
 
-        public async Task<AddressWithPositionModel> GetAddressWithPositionAsync(Plugin.Geolocator.Abstractions.Position position, System.Nullable<System.Threading.CancellationToken> token = default)
+        public async Task<AddressWithPositionModel> GetAddressWithPositionAsync(Position position, CancellationToken? token = default)
         {
             int counter = 0;
             // At most 3 attempts are made, with a 300 ms pause after each failure. For example,
