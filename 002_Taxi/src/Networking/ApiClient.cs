@@ -184,7 +184,7 @@ namespace Taxi.Networking
             try
             {
                 var deserializeable = JsonConvert.DeserializeObject<Dictionary<string, UserModel>>(jsonString);
-                userstatus = (UserModel)deserializeable["userStatus"];
+                userstatus = deserializeable["userStatus"];
             }
             catch (System.Exception)
             {
@@ -203,7 +203,7 @@ namespace Taxi.Networking
             try
             {
                 var deserializeable = JsonConvert.DeserializeObject<Dictionary<string, UserModel>>(jsonString);
-                userstatus = (UserModel)deserializeable["userStatus"];
+                userstatus = deserializeable["userStatus"];
             }
             catch (System.Exception)
             {
@@ -222,7 +222,7 @@ namespace Taxi.Networking
             try
             {
                 var deserializeable = JsonConvert.DeserializeObject<Dictionary<string, UserModel>>(jsonString);
-                userstatus = (UserModel)deserializeable["userStatus"];
+                userstatus = deserializeable["userStatus"];
             }
             catch (System.Exception)
             {
@@ -331,9 +331,7 @@ namespace Taxi.Networking
         {
             Uri uri = TaxiQueryBuilder.GetCancelOrderUri(domain, orderNumber, cookie, action, money);
             var answer = await GetStringAsync(uri);
-            var serialized = JsonConvert.DeserializeObject<CancelOrderResponse>(answer);
-
-            return serialized;
+            return JsonConvert.DeserializeObject<CancelOrderResponse>(answer);
         }
 
         public async Task<bool> CancelPreliminaryOrderAsync(string domain, string orderNumber, string cookie)
