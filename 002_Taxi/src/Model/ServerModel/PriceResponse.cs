@@ -7,12 +7,8 @@ namespace Taxi.Model.ServerModel
         [JsonProperty("Price")]
         public string Price { get; set; }
 
-        /// <summary>
-        /// The property name starts with a Cyrillic letter, so searches using Latin "Coefficient"
-        /// will not match it.
-        /// </summary>
         [JsonProperty("CurKoef")]
-        public string Сoefficient { get; set; }
+        public string Coefficient { get; set; }
 
         [JsonProperty("Info")]
         public string Message { get; set; }

@@ -293,7 +293,7 @@ namespace Taxi.Presentation.Price
                 else
                 {
                     Price = $"{result} ₴";
-                    Сoefficient = response.Сoefficient;
+                    Сoefficient = response.Coefficient;
                     Message = response.Message;
                 }
             }
