@@ -11,13 +11,12 @@ namespace Taxi.Model
         /// </summary>
         public static Position PointPosition(this IPointOfInterest pointOfInterest)
         {
-            var position = new Position
+            return new Position
             {
                 Longitude = CultureHelper.StringToDouble(pointOfInterest.Longitude),
                 Latitude = CultureHelper.StringToDouble(pointOfInterest.Latitude),
                 Accuracy = 1.0
             };
-            return position;
         }
     }
 }

@@ -33,7 +33,7 @@ namespace Taxi.Model.ServerModel
             string positionString = lines[0];
             Latitude = positionString.Split(new[] { "," }, System.StringSplitOptions.None).ToArray()[0];
             Longitude = positionString.Split(new[] { "," }, System.StringSplitOptions.None).ToArray()[1];
-            Address = lines[1].ToString();
+            Address = lines[1];
             // Parsed points get a fixed accuracy text so the Position getter always has a value to
             // convert.
             Accuracy = "1.0";
