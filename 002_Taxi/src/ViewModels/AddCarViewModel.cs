@@ -131,7 +131,6 @@ namespace Taxi.ViewModels
             _cts = new CancellationTokenSource();
             IsGpsFailed = _session.IsGpsFailed;
 
-            var _ = _session.UserModel;
             CanMakeOrder = !_session.NoAddressCriteria();
             if (_session.FavoriteAddress != null)
             {
@@ -261,8 +260,8 @@ namespace Taxi.ViewModels
 
             _navigationReaquested = true;
 
-            var ps = TaxiClient.Instance.GetTopupUri(UserDataManager.Instance.Cookie);
-            _navigator.PushPageAsync(new HybridWebPage(ps.AbsoluteUri, AppResources.BalanceTitle));
+            var topupUri = TaxiClient.Instance.GetTopupUri(UserDataManager.Instance.Cookie);
+            _navigator.PushPageAsync(new HybridWebPage(topupUri.AbsoluteUri, AppResources.BalanceTitle));
         }
 
         private async Task OnCityUpdated(City city)

@@ -106,8 +106,7 @@ namespace Taxi.ViewModels
             if (city == null)
             {
                 // With no current city in the session, city id 1 is used for the phone number.
-                var id = 1;
-                city = await Core.Singletone<UserDataManager>.Instance.GetCityById(id);
+                city = await Core.Singletone<UserDataManager>.Instance.GetCityById(1);
                 if (city == null)
                 {
                     // The number stays hidden when even the fallback city is missing.
