@@ -6,9 +6,9 @@ namespace Taxi.Helpers
 {
     public static class CultureHelper
     {
-        private static CultureInfo _enUsEnUsCulture = new CultureInfo("en-US");
+        private static CultureInfo _enUsCulture = new CultureInfo("en-US");
 
-        public static CultureInfo EnUsCulture => _enUsEnUsCulture;
+        public static CultureInfo EnUsCulture => _enUsCulture;
 
         /// <summary>
         /// G17 with the invariant culture round-trips every double and always uses '.' as the
