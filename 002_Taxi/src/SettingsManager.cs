@@ -519,7 +519,7 @@ namespace Taxi
                 if(Language == Language.Unknown)
                 {
                     // With no language chosen the locale defaults to "ru-RU".
-                    return "ru-RU";
+                    return Constants.LocaleRuRu;
                 }
 
                 return Language.Locale();

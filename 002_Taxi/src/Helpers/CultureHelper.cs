@@ -6,7 +6,7 @@ namespace Taxi.Helpers
 {
     public static class CultureHelper
     {
-        private static CultureInfo _enUsCulture = new CultureInfo("en-US");
+        private static CultureInfo _enUsCulture = new CultureInfo(Constants.LocaleEnUs);
 
         public static CultureInfo EnUsCulture => _enUsCulture;
 
