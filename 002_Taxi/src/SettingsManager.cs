@@ -484,7 +484,6 @@ namespace Taxi
                 return Instance.Language
                                 .Locale()
                                 .Split('-')
-                                .ToArray()
                                 .First()
                                 .ToLower();
             }

@@ -15,7 +15,6 @@ namespace Taxi.Utilities
                 .Language
                 .Locale()
                 .Split('-')
-                .ToArray()
                 .First()
                 .ToLower();
         }
