@@ -595,8 +595,7 @@ namespace Taxi
             {
                 // The "hh" specifier is the hours component of the time span, so 14:05 is sent as
                 // "14:05".
-                var carDateTime = string.Format("{0:hh\\:mm}", Instance.CarTime);
-                query += "&cartime=" + carDateTime;
+                query += "&cartime=" + string.Format("{0:hh\\:mm}", Instance.CarTime);
             }
 
             if (!String.IsNullOrEmpty(PromoCode))

@@ -9,8 +9,7 @@ namespace Taxi.DeviceFeature
     {
         public static string AcquirePhoneNumber()
         {
-            var phoneNumberAcquirer = DependencyService.Get<IPhoneNumberAcquirer>();
-            return phoneNumberAcquirer.AcquirePhoneNumber();
+            return DependencyService.Get<IPhoneNumberAcquirer>().AcquirePhoneNumber();
         }
     }
 }

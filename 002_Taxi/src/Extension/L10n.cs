@@ -25,8 +25,7 @@ namespace Taxi.Extension
 
         public static void SetLocale()
         {
-            var localize = DependencyService.Get<ILocalize>();
-            localize.SetLocale();
+            DependencyService.Get<ILocalize>().SetLocale();
         }
 
         public static void SetLocale([NotNull] string locale)
@@ -35,14 +34,12 @@ namespace Taxi.Extension
 
             AppResources.Culture = new CultureInfo(SelectedLocale);
 
-            var localize = DependencyService.Get<ILocalize>();
-            localize.SetLocale(SelectedLocale);
+            DependencyService.Get<ILocalize>().SetLocale(SelectedLocale);
         }
 
         public static string DeviceLocale()
         {
-            var localize = DependencyService.Get<ILocalize>();
-            return localize.GetCurrent();
+            return DependencyService.Get<ILocalize>().GetCurrent();
         }
 
         public static string Localize(string key, string comment)

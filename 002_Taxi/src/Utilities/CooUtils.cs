@@ -22,9 +22,8 @@ namespace Taxi.Utilities
             double dlat = (lat2 - lat1) * _d2r;
             double a = Math.Pow(Math.Sin(dlat / 2D), 2D) + Math.Cos(lat1 * _d2r) * Math.Cos(lat2 * _d2r) * Math.Pow(Math.Sin(dlong / 2D), 2D);
             double c = 2D * Math.Atan2(Math.Sqrt(a), Math.Sqrt(1D - a));
-            double d = EQuatorialEarthRadius * c;
 
-            return d;
+            return EQuatorialEarthRadius * c;
         }
     }
 }
