@@ -26,7 +26,7 @@ namespace Taxi.DeviceFeature
         /// Each call creates a new token source and loop, which reads only its own token.
         /// UnsubscribeFromUpdates cancels only the latest one.
         /// </summary>
-        public void SubscribeForUpdates(int nofifyEachSeconds, Action<Position> positionUpdated)
+        public void SubscribeForUpdates(int notifyEachSeconds, Action<Position> positionUpdated)
         {
             var cts = _cts = new CancellationTokenSource();
 
@@ -87,7 +87,7 @@ namespace Taxi.DeviceFeature
                     try
                     {
                         await Task
-                            .Delay(TimeSpan.FromSeconds(nofifyEachSeconds), cts.Token)
+                            .Delay(TimeSpan.FromSeconds(notifyEachSeconds), cts.Token)
                             .ConfigureAwait(false);
                     }
                     catch (TaskCanceledException)

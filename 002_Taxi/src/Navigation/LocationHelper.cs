@@ -12,10 +12,10 @@ namespace Taxi.Navigation
         /// <summary>
         /// Throws if the position is null.
         /// </summary>
-        public static City AutoDetectCity(List<City> availableCities, Position _currentPosition)
+        public static City AutoDetectCity(List<City> availableCities, Position currentPosition)
         {
-            var latitude = _currentPosition.Latitude;
-            var longitude = _currentPosition.Longitude;
+            var latitude = currentPosition.Latitude;
+            var longitude = currentPosition.Longitude;
 
             return AutoDetectCity(availableCities, latitude, longitude);
         }
