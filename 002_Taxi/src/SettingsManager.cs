@@ -484,7 +484,6 @@ namespace Taxi
                 return Instance.Language
                                 .Locale()
                                 .Split('-')
-                                .ToArray()
                                 .First()
                                 .ToLower();
             }
@@ -519,7 +518,7 @@ namespace Taxi
                 if(Language == Language.Unknown)
                 {
                     // With no language chosen the locale defaults to "ru-RU".
-                    return "ru-RU";
+                    return Constants.LocaleRuRu;
                 }
 
                 return Language.Locale();
@@ -596,8 +595,7 @@ namespace Taxi
             {
                 // The "hh" specifier is the hours component of the time span, so 14:05 is sent as
                 // "14:05".
-                var carDateTime = string.Format("{0:hh\\:mm}", Instance.CarTime);
-                query += "&cartime=" + carDateTime;
+                query += "&cartime=" + string.Format("{0:hh\\:mm}", Instance.CarTime);
             }
 
             if (!String.IsNullOrEmpty(PromoCode))
