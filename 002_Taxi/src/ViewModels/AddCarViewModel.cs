@@ -224,7 +224,7 @@ namespace Taxi.ViewModels
                     _session.FinishLocationName,
                     _session.FavoriteAddress?.Id);
 
-                ProceedAfterMakeOrderAsync(result);
+                ProceedAfterMakeOrder(result);
             }
             catch (Exception ex)
             {
@@ -236,7 +236,7 @@ namespace Taxi.ViewModels
             }
         }
 
-        private void ProceedAfterMakeOrderAsync(string result)
+        private void ProceedAfterMakeOrder(string result)
         {
             OnClosePopupClicked();
         }
