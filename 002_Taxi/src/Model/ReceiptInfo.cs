@@ -81,7 +81,7 @@ namespace Taxi.Model
         /// </summary>
         public ReceiptInfo(string serverResponse)
         {
-            string[] lines = serverResponse.Split(new[] { "\r\n" }, StringSplitOptions.None).ToArray();
+            string[] lines = serverResponse.Split(new[] { "\r\n" }, StringSplitOptions.None);
             WaitTime = lines[0];
             Distance = lines[1];
             Price = lines[2];

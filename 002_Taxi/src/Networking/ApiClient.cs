@@ -438,7 +438,7 @@ namespace Taxi.Networking
             string resultString = await GetStringAsync(uri);
             // Lines alternate name and id, so "Home\r\n12" gives one point with Name "Home" and Id
             // "12".
-            string[] splittedResult = resultString.Split(new[] { "\r\n" }, StringSplitOptions.None).ToArray();
+            string[] splittedResult = resultString.Split(new[] { "\r\n" }, StringSplitOptions.None);
             List<UserPoint> list = new List<UserPoint>();
             // Split on an empty body still returns one empty element, so the body itself is
             // checked to return an empty list.
@@ -460,7 +460,7 @@ namespace Taxi.Networking
         {
             Uri uri = TaxiQueryBuilder.GetUserPointWithCoordinatesUri(currentCity.Domain, cookie);
             string resultString = await GetStringAsync(uri);
-            string[] splittedResult = resultString.Split(new[] { "\r\n" }, StringSplitOptions.None).ToArray();
+            string[] splittedResult = resultString.Split(new[] { "\r\n" }, StringSplitOptions.None);
             List<UserPoint> list = new List<UserPoint>();
             if (splittedResult.Count() > 0 && !String.IsNullOrEmpty(resultString))
             {
@@ -538,7 +538,7 @@ namespace Taxi.Networking
         {
             Uri uri = TaxiQueryBuilder.SearchUri(domain, geocoder, expression, cookie, coox, cooy);
             var result = await GetStringAsync(uri);
-            string[] splittedResult = result.Split(new[] { "\r\n" }, StringSplitOptions.None).ToArray();
+            string[] splittedResult = result.Split(new[] { "\r\n" }, StringSplitOptions.None);
             List<SearchPoint> list = new List<SearchPoint>();
             // Pairs of name and ShouldReturn. The bound Count - 1 skips the empty element left by
             // a trailing CRLF, so "A\r\nx\r\n" gives one point and an empty body gives none.
@@ -557,7 +557,7 @@ namespace Taxi.Networking
         {
             Uri uri = TaxiQueryBuilder.SearchWithCoordinatesUri(domain, geocoder, expression, cookie, coox, cooy);
             var result = await GetStringAsync(uri, token);
-            string[] splittedResult = result.Split(new[] { "\r\n" }, StringSplitOptions.None).ToArray();
+            string[] splittedResult = result.Split(new[] { "\r\n" }, StringSplitOptions.None);
             List<SearchPoint> list = new List<SearchPoint>();
             // Groups of four lines: name, ShouldReturn, latitude, longitude. The bound Count - 1
             // drops a trailing empty element.

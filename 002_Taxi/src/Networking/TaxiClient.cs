@@ -275,7 +275,7 @@ namespace Taxi.Networking
             // The response is read as line pairs: an even line followed by an odd line makes one
             // model. A trailing unpaired line is ignored; for example, 5 lines give 2 radios. An
             // empty response gives an empty list.
-            var answersSplitted = rawResponse.Split(new string[] { "\r\n" }, StringSplitOptions.None).ToArray();
+            var answersSplitted = rawResponse.Split(new string[] { "\r\n" }, StringSplitOptions.None);
             var result = new List<RadioModel>();
             for (var i = 1; i < answersSplitted.Count(); i += 2)
             {
@@ -289,7 +289,7 @@ namespace Taxi.Networking
             var rawResponse = await Core.Singletone<ApiClient>.Instance.GetFeedbackOptionsListAsync(Core.Singletone<TaxiSession>.Instance.CurrentCity);
             // Same pair layout as the radio list: each option takes two consecutive lines, and an
             // odd last line is dropped.
-            var answersSplitted = rawResponse.Split(new string[] { "\r\n" }, StringSplitOptions.None).ToArray();
+            var answersSplitted = rawResponse.Split(new string[] { "\r\n" }, StringSplitOptions.None);
             var result = new List<FeedbackOptionModel>();
             for (var i = 1; i < answersSplitted.Count(); i += 2)
             {
@@ -400,7 +400,7 @@ namespace Taxi.Networking
             var rawResponse = await Core.Singletone<ApiClient>.Instance.GetUserProfile(Core.Singletone<TaxiSession>.Instance.CurrentCity.Domain, cookie);
             // The profile reply is line-based and the second line holds the radio station id, so
             // at least two lines are required.
-            var response = rawResponse.Split(new string[] { "\r\n" }, StringSplitOptions.None).ToArray();
+            var response = rawResponse.Split(new string[] { "\r\n" }, StringSplitOptions.None);
             SettingsManager.Instance.RadioStationId = response[1];
         }
 
@@ -433,7 +433,7 @@ namespace Taxi.Networking
                     // A successful reply holds latitude on the first line and longitude on the
                     // second, parsed through CultureHelper so the decimal separator does not
                     // depend on the device.
-                    var positionData = response.Split(new string[] { "\r\n" }, StringSplitOptions.None).ToArray();
+                    var positionData = response.Split(new string[] { "\r\n" }, StringSplitOptions.None);
                     position.Latitude = CultureHelper.StringToDouble(positionData[0]);
                     position.Longitude = CultureHelper.StringToDouble(positionData[1]);
                 }

@@ -29,10 +29,10 @@ namespace Taxi.Model.ServerModel
         /// </summary>
         public AddressWithPositionModel(string raw)
         {
-            string[] lines = raw.Split(new[] { "\r\n" }, System.StringSplitOptions.None).ToArray();
+            string[] lines = raw.Split(new[] { "\r\n" }, System.StringSplitOptions.None);
             string positionString = lines[0];
-            Latitude = positionString.Split(new[] { "," }, System.StringSplitOptions.None).ToArray()[0];
-            Longitude = positionString.Split(new[] { "," }, System.StringSplitOptions.None).ToArray()[1];
+            Latitude = positionString.Split(new[] { "," }, System.StringSplitOptions.None)[0];
+            Longitude = positionString.Split(new[] { "," }, System.StringSplitOptions.None)[1];
             Address = lines[1];
             // Parsed points get a fixed accuracy text so the Position getter always has a value to
             // convert.

@@ -14,7 +14,7 @@ namespace Taxi.Model.ServerModel
         public TripInfo([NotNull] string serverResponse) 
             : base(serverResponse)
         {
-            string[] lines = serverResponse.Split(new[] { "\r\n" }, StringSplitOptions.None).ToArray();
+            string[] lines = serverResponse.Split(new[] { "\r\n" }, StringSplitOptions.None);
             // Line 3 is also read by the base class as the unpaid flag, so one value feeds both
             // properties.
             Comment = lines[3];
