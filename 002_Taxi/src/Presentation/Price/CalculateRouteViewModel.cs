@@ -379,10 +379,11 @@ namespace Taxi.Presentation.Price
             // Get the from and to only, then send the rest of routes
             var fromAddress = Addresses[0].Name;
             // The destination is the last filled row, so an empty row added after it is left out.
-            var toAddress = _routePoints[_routePoints.Keys.Max()].Name;
+            var lastKey = _routePoints.Keys.Max();
+            var toAddress = _routePoints[lastKey].Name;
             var routes = _routePoints
                 .OrderBy(pair => pair.Key)
-                .Where (x => (x.Key != 0) && (x.Key != _routePoints.Keys.Max()))
+                .Where (x => (x.Key != 0) && (x.Key != lastKey))
                 .Select(pair => pair.Value.Name).ToList();
 
             // Order coordinates come from the pickup; this throws if key 0 has no point.

@@ -108,8 +108,6 @@ namespace Taxi.Presentation.Main.SettingsSideMenu
                     ShowWebView(urlPath);
                     break;
                 case MenuItemType.REVIEW:
-                    _menuItemsBackStack.Pop();
-                    return;
                 default:
                     _menuItemsBackStack.Pop();
                     return;
